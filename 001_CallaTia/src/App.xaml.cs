@@ -1,5 +1,4 @@
 using System.Windows;
-using PodosatControls.GlobalResources;
 
 namespace CallaTia
 {

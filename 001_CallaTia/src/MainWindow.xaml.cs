@@ -18,7 +18,6 @@ using PodosatControls;
 using PodosatControls.Podosat7WebService;
 using PodosatLogManager;
 using Telerik.Windows.Controls;
-using Telerik.Windows.Controls.GridView;
 using Color = System.Drawing.Color;
 using Entity = devDept.Eyeshot.Entities.Entity;
 using Tools = PodosatControls.Tools;
@@ -76,6 +75,7 @@ namespace CallaTia
             // file in the desktop Jobs folder. The name has minute resolution, e.g. 14:07 gives
             // Fraisage_<day>_<month>_<year>_14_07, with .iso for ISO and .nc otherwise.
             string fileName = Environment.GetFolderPath(Environment.SpecialFolder.Desktop) + "\\Jobs\\Fraisage_" + string.Format("{0:dd_MM_yyyy_HH_mm}", DateTime.Now) + (productionType.ToLower() == "iso" ? ".iso" : ".nc");
+            Directory.CreateDirectory(Path.GetDirectoryName(fileName));
             foreach (ucFramePresenter frame in FrameList)
             {
                 // The scene must be empty here, because OpenAndFusionPositifs takes Entities[0] as
@@ -266,6 +266,7 @@ namespace CallaTia
 
             string folderPath = System.IO.Path.Combine(projectFolder, projectId);
             modelLeft.Entities.Clear();
+            modelRight.Entities.Clear();
             try
             {
                 SRV_WorkshopProject project = DbHelper.GetProjectByID(projectId);

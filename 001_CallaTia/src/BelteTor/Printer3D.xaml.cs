@@ -222,7 +222,6 @@ namespace CallaTia.BelteTor
                         // blocks the UI thread until it exits, and only then is the output folder
                         // opened.
                         System.Diagnostics.Process p = System.Diagnostics.Process.Start(sensorExePath_);
-                        p.Start();
                         p.WaitForExit();
                         System.Diagnostics.Process.Start(path);
                     }

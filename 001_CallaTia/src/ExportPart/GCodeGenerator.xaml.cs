@@ -3,7 +3,6 @@ using devDept.Eyeshot.Control;
 using devDept.Eyeshot.Milling;
 using devDept.Eyeshot.Translators;
 using devDept.Geometry;
-using devDept.Graphics;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -86,7 +85,7 @@ namespace CallaTia.ExportPart
             var symetricEnt = this.manufacture.Entities[1];
             // Project type codes are compared exactly and are case-sensitive. Every Z lift below
             // falls back to 2 when the project has no template thickness.
-            if (CurrentProject.Proj_Type == "MONO-BLOCK-MILLED" || CurrentProject.Proj_Type == "MONO-BLOC-PRINTED")
+            if (CurrentProject.Proj_Type == "MONO-BLOCK-MILLED" || CurrentProject.Proj_Type == "MONO-BLOCK-PRINTED")
             {
                 ((Entity)symetricEnt).Translate(-symetricEnt.BoxMin.X, -symetricEnt.BoxMin.Y, CurrentProject.Proj_TemplateThickness.HasValue ? Convert.ToDouble(CurrentProject.Proj_TemplateThickness) : 2);
                 ((Entity)symetricEnt).Translate(-symetricEnt.BoxSize.X - 10, -symetricEnt.BoxSize.Y / 2, 0);
@@ -164,7 +163,7 @@ namespace CallaTia.ExportPart
             MySetup topSetup = new MySetup("Top", linearUnitsType.Millimeters, workPlane, new Stock(manufacture.Entities, workPlane, 0, 0));
             // The arguments evaluate to 10, 5, 40 and 50. The 20.0 divisor keeps the division in
             // floating point.
-            EndMill cutter3 = new Tool((100 * 2) / 20.0, (100 * 1) / 20.0, (100 * 8) / 20.0, (100 * 10) / 20.0, 4)
+            EndMill cutter3 = new EndMill((100 * 2) / 20.0, (100 * 1) / 20.0, (100 * 8) / 20.0, (100 * 10) / 20.0, 4)
             { SimulationColor = System.Drawing.Color.Purple };
             // Math.PI / 4 is 45 degrees in radians. The geometry is taken from every entity
             // currently in the scene.

@@ -15,7 +15,6 @@ using devDept.Eyeshot.Translators;
 using System.IO;
 using Path = System.IO.Path;
 using System.Runtime.InteropServices;
-using devDept.Serialization;
 using P7DataCenter;
 using CallaTia.Helpers;
 using PodosatControls;

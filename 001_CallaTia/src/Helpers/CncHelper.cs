@@ -104,7 +104,7 @@ namespace CallaTia.Helpers
             else
             {
                 sbOutputFile.Append("\r\nZ80 F6000");
-                sbOutputFile.Append("G00Z80");
+                sbOutputFile.Append("\r\nG00Z80");
             }
 
             // The trailing blank lines separate frames that are appended one after another.
