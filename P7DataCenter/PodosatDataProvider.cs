@@ -175,6 +175,15 @@ namespace P7DataCenter
             }
         }
 
+        // The practitioner of the session (Tools.CurrentPrat).
+        public static Practitioner GetPractitionerByID(string pracId)
+        {
+            using (var db = Connection())
+            {
+                return db.QueryFirstOrDefault<Practitioner>("SELECT * FROM practitioner WHERE prac_id = @pracId", new { pracId });
+            }
+        }
+
         // The practitioners of the agency, after a first "none" item.
         public static List<CustomItem> GetPractitioners(string agencyId, string lang)
         {

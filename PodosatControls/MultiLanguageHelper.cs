@@ -1,0 +1,82 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Windows;
+using System.Windows.Controls;
+using P7DataCenter;
+using P7DataCenter.Models;
+
+namespace PodosatControls
+{
+    /// <summary>
+    /// Texts of the screens in the user's language, from the captions of the database.
+    /// </summary>
+    public static class MultiLanguageHelper
+    {
+        /// <summary>
+        /// Sets the texts of the elements under root from the captions of the screen's family in
+        /// Tools.CurrentLanguage. The caption code is the element's Uid, or its name when it has no
+        /// Uid. A text block gets its Text, a tab or a group box its Header, a button or a label its
+        /// Content; any other control (an input) keeps its label in its Uid, which then holds the caption. Images are
+        /// left alone (their Uid is a section key).
+        /// </summary>
+        /// <param name="root">Root of the screen</param>
+        /// <param name="screen">Caption family of the screen</param>
+        public static void InitialiseUserInterface(FrameworkElement root, string screen)
+        {
+            Dictionary<string, string> captions = new Dictionary<string, string>();
+            foreach (CaptionVM c in PodosatDataProvider.GetCaptionsByFamily(Tools.CurrentLanguage, screen))
+                captions[c.Code] = c.Caption;
+            SetTexts(root, captions);
+        }
+
+        private static void SetTexts(DependencyObject element, Dictionary<string, string> captions)
+        {
+            if (element is FrameworkElement fe && !(element is Image))
+            {
+                string key = string.IsNullOrEmpty(fe.Uid) ? fe.Name : fe.Uid;
+                string caption;
+                if (!string.IsNullOrEmpty(key) && captions.TryGetValue(key, out caption))
+                {
+                    if (fe is TextBlock tb)
+                        tb.Text = caption;
+                    else if (fe is HeaderedContentControl hcc)
+                        hcc.Header = caption;
+                    else if (fe is ContentControl cc && (cc.Content == null || cc.Content is string))
+                        cc.Content = caption;
+                    else if (fe is Control)
+                        fe.Uid = caption;
+                }
+            }
+
+            foreach (object child in LogicalTreeHelper.GetChildren(element).OfType<DependencyObject>().ToList())
+                SetTexts((DependencyObject)child, captions);
+        }
+
+        /// <summary>
+        /// Fills the combo box with the captions of the family (CaptionVM items, SelectedValuePath
+        /// "Code"), with an empty item first when asked, and selects selectedCode, or the first item
+        /// when the list has no such code.
+        /// </summary>
+        /// <param name="cmb">Combo box</param>
+        /// <param name="family">Caption family</param>
+        /// <param name="selectedCode">Code to select</param>
+        /// <param name="addEmpty">Adds an empty item (code "") first</param>
+        /// <param name="second">Every caller passes false; nothing here depends on it</param>
+        public static void FillCombobox(ComboBox cmb, string family, string selectedCode, bool addEmpty, bool second)
+        {
+            List<CaptionVM> items = PodosatDataProvider.GetCaptionsByFamily(Tools.CurrentLanguage, family);
+            if (addEmpty)
+                items.Insert(0, new CaptionVM() { Code = "", Caption = "" });
+
+            cmb.DisplayMemberPath = "Caption";
+            cmb.SelectedValuePath = "Code";
+            cmb.ItemsSource = items;
+
+            CaptionVM selected = items.FirstOrDefault(ro => ro.Code == selectedCode);
+            if (selected != null)
+                cmb.SelectedItem = selected;
+            else if (items.Count > 0)
+                cmb.SelectedIndex = 0;
+        }
+    }
+}
