@@ -259,8 +259,14 @@ FROM (VALUES
     ('position', 'left', 1, 'gauche', 'left'),
     ('position', 'right', 2, 'droite', 'right'),
     ('text', 'finalview', 0, 'vue finale', 'final view'),
-    ('AppointmentHistory', 'History', 1, 'Historique', 'History'),
-    ('AppointmentHistory', 'List', 2, 'Liste des consultations', 'Appointments')
+    ('AppointmentHistory', 'tbHistory', 1, 'Historique', 'History'),
+    ('AppointmentHistory', 'tbList', 2, 'Liste des consultations', 'Appointments'),
+    ('Pres_Type', 'doctor', 1, 'Médecin traitant', 'General practitioner'),
+    ('Divers', 'tbMeasures', 1, 'Mesures', 'Measures'),
+    ('Divers', 'tbLivingEnvironment', 2, 'Cadre de vie', 'Life environment'),
+    ('Divers', 'tbOtherInformations', 3, 'Autres informations', 'Other informations'),
+    ('Divers', 'tbReminder', 4, 'Rappels', 'Reminders'),
+    ('Divers', 'tbDivers', 5, 'Divers', 'Various')
 ) AS t(family, code, ord, fr, en)
 CROSS JOIN LATERAL (VALUES ('fr', fr), ('en', en)) AS l(lang, cap);
 
