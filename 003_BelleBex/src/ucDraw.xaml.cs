@@ -85,6 +85,8 @@ namespace BelleBex
 		public ElementHost CurrentHost;
 		private MruManager mruManager;
 		private string fileName;
+		private PageOrientation pageOrientation = PageOrientation.Portrait;
+		private PageMediaSizeName pageMediaSize = PageMediaSizeName.ISOA4;
 
 		/// <summary>
 		/// Initialised with an empty handler so PropertyChanged can be raised without a null check.
@@ -135,22 +137,22 @@ namespace BelleBex
 
 		private void miAthree_Click(object sender, RoutedEventArgs e)
 		{
-
+			pageMediaSize = PageMediaSizeName.ISOA3;
 		}
 
 		private void miAFour_Click(object sender, RoutedEventArgs e)
 		{
-
+			pageMediaSize = PageMediaSizeName.ISOA4;
 		}
 
 		private void miPortrait_Click(object sender, RoutedEventArgs e)
 		{
-
+			pageOrientation = PageOrientation.Portrait;
 		}
 
 		private void miLandscape_Click(object sender, RoutedEventArgs e)
 		{
-
+			pageOrientation = PageOrientation.Landscape;
 		}
 
 		/// <summary>
@@ -289,10 +291,20 @@ namespace BelleBex
 
 		private void miPreview_Click(object sender, RoutedEventArgs e)
 		{
+			Size size = gridContainer.RenderSize;
+			FlowDocumentScrollViewer viewer = new FlowDocumentScrollViewer();
+			viewer.Document = new System.Windows.Documents.FlowDocument(new System.Windows.Documents.BlockUIContainer(
+				new Image { Source = UserMethods.CopyScreen(gridContainer, size, 1, 1, new Point(0, 0)) }));
+			viewer.Measure(size);
+			viewer.Arrange(new Rect(size));
+			UserMethods.PrintPreview(DalriNia.Properties.Resources.ApplicationTitle, viewer);
 		}
 
 		private void miPrinter_Click(object sender, RoutedEventArgs e)
 		{
+			PrintDialog dlg = new PrintDialog();
+			if ((bool)dlg.ShowDialog())
+				myPrinters.SetDefaultPrinter(dlg.PrintQueue.FullName);
 		}
 
 		private void drawingCanvas_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
@@ -1754,6 +1766,12 @@ namespace BelleBex
 
 		private void FileCloseCommand(object sender, ExecutedRoutedEventArgs args)
 		{
+			if (!PromptToSave())
+				return;
+			if (CurrentHost != null)
+				CurrentHost.FindForm().Close();
+			else
+				Window.GetWindow(this).Close();
 		}
 
 		private void FileOpenCommand(object sender, ExecutedRoutedEventArgs args)
@@ -2280,6 +2298,8 @@ namespace BelleBex
 			try
 			{
 				PrintDialog dlg = new PrintDialog();
+				dlg.PrintTicket.PageOrientation = pageOrientation;
+				dlg.PrintTicket.PageMediaSize = new PageMediaSize(pageMediaSize);
 				if (!(bool)dlg.ShowDialog())
 					return;
 
@@ -2390,6 +2410,8 @@ namespace BelleBex
 			try
 			{
 				PrintDialog dlg = new PrintDialog();
+				dlg.PrintTicket.PageOrientation = pageOrientation;
+				dlg.PrintTicket.PageMediaSize = new PageMediaSize(pageMediaSize);
 				step = 1;
 				System.Drawing.Printing.PrinterSettings ps = new System.Drawing.Printing.PrinterSettings();
 				step = 2;

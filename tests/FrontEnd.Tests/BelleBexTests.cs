@@ -1,0 +1,81 @@
+using System;
+using BelleBex.CustomClasses;
+using FirebirdSql.Data.FirebirdClient;
+using Xunit;
+
+namespace FrontEnd.Tests
+{
+    // BelleBex: UserMethods' Firebird calls against the local database that .ci/run makes from 003_BelleBex/schema.sql.
+    // Each test writes its own parameter names.
+    public class BelleBexTests
+    {
+        private const string Conn = "DataSource=localhost;Database=/var/lib/firebird/3.0/data/bellebex.fdb;User=BELLEBEX;Password=bellebex;Charset=UTF8";
+
+        // A database error would open UserMethods' error dialogs and wait there: fail at once when the database can't be reached.
+        public BelleBexTests()
+        {
+            using (FbConnection connection = new FbConnection(Conn))
+                connection.Open();
+        }
+
+        private static string NewName() => "TEST" + Guid.NewGuid().ToString("N").Substring(0, 10);
+
+        [Fact]
+        public void ExamParameter_InsertThenUpdate_ReadsBack()
+        {
+            string name = NewName();
+            Assert.Equal("", UserMethods.SingleExamParameter(name, 7, Conn));
+            Assert.Equal("12.5", UserMethods.InsertExamParameter(name, "12.5", 7, Conn));
+            Assert.Equal("13", UserMethods.InsertExamParameter(name, "13", 7, Conn));
+            Assert.Equal("13", UserMethods.SingleExamParameter(name, 7, Conn));
+        }
+
+        [Fact]
+        public void ExamParameter_IsKeptPerUser()
+        {
+            string name = NewName();
+            UserMethods.InsertExamParameter(name, "a", 1, Conn);
+            UserMethods.InsertExamParameter(name, "b", 2, Conn);
+            Assert.Equal("a", UserMethods.SingleExamParameter(name, 1, Conn));
+            Assert.Equal("b", UserMethods.SingleExamParameter(name, 2, Conn));
+        }
+
+        [Fact]
+        public void GlobalParameter_InsertUpdateAndRead()
+        {
+            string name = NewName();
+            Assert.Equal("", UserMethods.SingleGlobalExamParameter(name, "PRAC1", Conn));
+            Assert.Equal("A4", UserMethods.InsertExamGlobalParameter(name, "A4", "PRAC1", Conn));
+            UserMethods.UpdateGlobalExamParameter(name, "A3", "PRAC1", Conn);
+            Assert.Equal("A3", UserMethods.SingleGlobalExamParameter(name, "PRAC1", Conn));
+            // An existing row is updated, not inserted again
+            Assert.Equal("Paysage", UserMethods.InsertExamGlobalParameter(name, "Paysage", "PRAC1", Conn));
+        }
+
+        [Fact]
+        public void UpdateGlobalExamParameter_WithoutRow_InsertsNothing()
+        {
+            string name = NewName();
+            UserMethods.UpdateGlobalExamParameter(name, "A3", "PRAC1", Conn);
+            Assert.Equal("", UserMethods.SingleGlobalExamParameter(name, "PRAC1", Conn));
+        }
+
+        [Theory]
+        [InlineData("miFile", "fr-FR", "Fichier")]
+        [InlineData("miFile", "en-GB", "File")]
+        [InlineData("miFile", "cs-CZ", "Soubor")]
+        [InlineData("miFile", "es-ES", "Archivo")]
+        [InlineData("MenuPref", "fr", "Préférences")]
+        [InlineData("miFile", "de-DE", "ancien")]
+        public void FindTranslation_ByLanguage(string code, string language, string expected)
+        {
+            Assert.Equal(expected, UserMethods.FindTranslation(code, "ancien", Conn, language));
+        }
+
+        [Fact]
+        public void FindTranslation_UnknownCode_KeepsOldValue()
+        {
+            Assert.Equal("Quitter", UserMethods.FindTranslation("miNothing", "Quitter", Conn, "en-GB"));
+        }
+    }
+}
