@@ -5,8 +5,6 @@ using P7DataCenter.Models;
 using P7DataCenter.ReportDtos;
 using PodosatControls;
 using PodosatControls.SecondaryControls;
-using PodosatControls.SecondaryControls.PatientSearch.Dtos;
-using PodosatControls.SecondaryControls.SearchResultControl.Dtos;
 using PodosatLogManager;
 using Telerik.Windows.Documents.FormatProviders.Html;
 using Telerik.Windows.Documents.FormatProviders.OpenXml.Docx;
@@ -16,12 +14,10 @@ using Telerik.Windows.Documents.UI;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
-using System.Drawing.Printing;
 using System.IO;
 using System.Linq;
 using Telerik.Windows.Controls;
 using Telerik.Windows.Documents.Layout;
-using Telerik.Windows.RichTextBoxUI;
 using PodosatControls.SecondaryControls.Mail;
 using System.Windows;
 using System.Windows.Controls;
@@ -189,23 +185,20 @@ namespace LanbeTo.ClientPart
 
                 foreach (var item in selectedQueueReports)
                 {
-                    foreach (var queue in queueTemplates)
+                    ZalsatiaReportTemplates queueTemplate = queueTemplates.FirstOrDefault(ro => ro.Temp_ModulCode == item.Code + "-compare");
+
+                    if (queueTemplate != null)
                     {
-                        ZalsatiaReportTemplates queueTemplate = queueTemplates.FirstOrDefault(ro => ro.Temp_ModulCode == queue.Temp_ModulCode);
+                        if (sectionIndex > 0)
+                            InsertPageBreak();
 
-                        if (queueTemplate != null)
+                        foreach (var row in queueTemplate.ZalsatiaTemplateRows.OrderBy(ro => ro.Row_Order))
                         {
-                            if (sectionIndex > 0)
-                                InsertPageBreak();
-
-                            foreach (var row in queueTemplate.ZalsatiaTemplateRows.OrderBy(ro => ro.Row_Order))
-                            {
-                                radRichTextBox.Document.MeasureAndArrangeInDefaultSize();
-                                GenerateHtmlDocumentFromRow(row, item.ID1, item.ID2, WorkshopProjectID);
-                            }
+                            radRichTextBox.Document.MeasureAndArrangeInDefaultSize();
+                            GenerateHtmlDocumentFromRow(row, item.ID1, item.ID2, WorkshopProjectID);
                         }
-                        sectionIndex++;
                     }
+                    sectionIndex++;
                 }
 
                 if (lightTemplates.Any(ro => ro.Temp_HasFooter.GetValueOrDefault()) || queueTemplates.Any(ro => ro.Temp_HasFooter.GetValueOrDefault()))
