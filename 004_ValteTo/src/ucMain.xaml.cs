@@ -1,9 +1,10 @@
 using P7DataCenter;
 using P7DataCenter.CustomClasses;
 using P7DataCenter.Filters;
-using TelderexControls;
-using TelderexControls.SecondaryControls.AppointmentHistory;
+using PodosatControls;
+using PodosatControls.SecondaryControls.AppointmentHistory;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Windows;
@@ -33,7 +34,7 @@ namespace ValteTo
 
         private void LoadAppointments()
         {
-            List<AppointmentVM> appointments = TelderexDataProvider.GetAppointments(new AppointmentFilter()
+            List<AppointmentVM> appointments = PodosatDataProvider.GetAppointments(new AppointmentFilter()
             {
                 PatientId = Tools.CurrentPatient.Pati_ID
             });
@@ -54,11 +55,18 @@ namespace ValteTo
             // Plain concatenation, so PatientsRoot must already end with a path separator. Letters
             // sit under the patient folder in "Courriers", one subfolder per appointment id.
             string folderpath = Tools.PatientsRoot + Tools.CurrentPatient.Pati_ID + "\\Courriers\\" + appo_id;
+            // The right-hand panel is emptied on each click and gets one entry per letter, opened with
+            // the system's default program. An appointment with no folder shows no letters.
+            StackPanel spLetters = new StackPanel();
+            brdRight.Child = spLetters;
             // An appointment with no letters filed has no folder and is skipped.
             if (Directory.Exists(folderpath))
             {
                 foreach (string file in Directory.GetFiles(folderpath))
                 {
+                    Button btnLetter = new Button() { Content = Path.GetFileName(file) };
+                    btnLetter.Click += (s, e) => Process.Start(file);
+                    spLetters.Children.Add(btnLetter);
                 }
             }
         }
