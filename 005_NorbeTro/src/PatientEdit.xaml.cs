@@ -16,7 +16,6 @@ using PodosatControls.SecondaryControls.Prescriber;
 using PodosatControls.SecondaryControls.ProfilConfiguration;
 using PodosatLogManager;
 using NorbeTro.PatientTab;
-using PodosatSettings;
 using static PodosatControls.Tools;
 
 namespace NorbeTro

@@ -1,6 +1,6 @@
 using P7DataCenter;
-using TelderexControls;
-using TelderexControls.SecondaryControls.Patient;
+using PodosatControls;
+using PodosatControls.SecondaryControls.Patient;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -26,17 +26,17 @@ namespace NorbeTro.PatientTab
         {
             // A non-empty result means another user holds the consultation lock. The sheet then
             // turns read-only and the reminders control receives the same lock holder.
-            string lockedBy = P7DataCenter.TelderexDataProvider.LockedBy(Tools.CurrentPrat.Prac_ID, "consultation", Tools.CurrentAppointment.Appo_ID, Tools.CurrentLanguage);
+            string lockedBy = P7DataCenter.PodosatDataProvider.LockedBy(Tools.CurrentPrat.Prac_ID, "consultation", Tools.CurrentAppointment.Appo_ID, Tools.CurrentLanguage);
             if (!String.IsNullOrEmpty(lockedBy))
                 MakeReadonly();
-            CurrentPatient = P7DataCenter.TelderexDataProvider.GetPatientByID(Tools.CurrentPatient.Pati_ID);
+            CurrentPatient = P7DataCenter.PodosatDataProvider.GetPatientByID(Tools.CurrentPatient.Pati_ID);
             MultiLanguageHelper.InitialiseUserInterface(Layoutroot, "Divers");          
             //Detach eventhandler
-            nuHeight1.ValueChanged -= new TelderexNumericUpDown.ValueChangedEventHandler(nuHeight1_ValueChanged);
-            nuWeight1.ValueChanged -= new TelderexNumericUpDown.ValueChangedEventHandler(nuWeight1_ValueChanged);
+            nuHeight1.ValueChanged -= new PodosatNumericUpDown.ValueChangedEventHandler(nuHeight1_ValueChanged);
+            nuWeight1.ValueChanged -= new PodosatNumericUpDown.ValueChangedEventHandler(nuWeight1_ValueChanged);
             txtIMC.TextChanged -= new TextChangedEventHandler(txtIMC_TextChanged);
             cmbAssociatedTemplate.SelectionChanged -= new SelectionChangedEventHandler(cmbAssociatedTemplate_SelectionChanged);
-            nuShoeSize.ValueChanged -= new TelderexNumericUpDown.ValueChangedEventHandler(nuShoeSize_ValueChanged);
+            nuShoeSize.ValueChanged -= new PodosatNumericUpDown.ValueChangedEventHandler(nuShoeSize_ValueChanged);
             MultiLanguageHelper.FillCombobox(cmbPatientStatus, "Pati_Status", "", true, false);
             MultiLanguageHelper.FillCombobox(cmbReason, "Pati_Reason", "", true, false);
             MultiLanguageHelper.FillCombobox(cmbAssociatedTemplate, "Template", "", true, false);
@@ -48,7 +48,7 @@ namespace NorbeTro.PatientTab
             grdReminder.Children.Add(ucReminders);
             txtRemark.Text = CurrentPatient.Pati_Remark;
             txtRemark.TextChanged += new TextChangedEventHandler(TxtRemark_TextChanged);
-            List<Patient_Template> listTemplates = TelderexDataProvider.GetAssociatedTemplates(CurrentPatient.Pati_ID);
+            List<Patient_Template> listTemplates = PodosatDataProvider.GetAssociatedTemplates(CurrentPatient.Pati_ID);
             Patient_Template def = listTemplates.FirstOrDefault(ro => ro.Pate_Default == true);
             // The default template row carries the main shoe size and template. Without one, the
             // shoe size comes from the current patient's ShoeSize.
@@ -113,11 +113,11 @@ namespace NorbeTro.PatientTab
             txtDivers4.Text = CurrentPatient.Pati_Various4;
 
             //Attache eventhandler
-            nuHeight1.ValueChanged += new TelderexNumericUpDown.ValueChangedEventHandler(nuHeight1_ValueChanged);
-            nuWeight1.ValueChanged += new TelderexNumericUpDown.ValueChangedEventHandler(nuWeight1_ValueChanged);
+            nuHeight1.ValueChanged += new PodosatNumericUpDown.ValueChangedEventHandler(nuHeight1_ValueChanged);
+            nuWeight1.ValueChanged += new PodosatNumericUpDown.ValueChangedEventHandler(nuWeight1_ValueChanged);
             txtIMC.TextChanged += new TextChangedEventHandler(txtIMC_TextChanged);
             cmbAssociatedTemplate.SelectionChanged += new SelectionChangedEventHandler(cmbAssociatedTemplate_SelectionChanged);
-            nuShoeSize.ValueChanged += new TelderexNumericUpDown.ValueChangedEventHandler(nuShoeSize_ValueChanged);
+            nuShoeSize.ValueChanged += new PodosatNumericUpDown.ValueChangedEventHandler(nuShoeSize_ValueChanged);
             txtLifeEnvironment.TextChanged += new TextChangedEventHandler(TxtLifeEnvironment_TextChanged);
             txtFamilyEnvironment.TextChanged += new TextChangedEventHandler(TxtFamilyEnvironment_TextChanged);
             cmbSport1.SelectionChanged += new SelectionChangedEventHandler(CmbSport1_SelectionChanged);
@@ -166,7 +166,7 @@ namespace NorbeTro.PatientTab
 
         private void LoadProfilRights()
         {
-            List<ProfilFieldConfiguration> rights = TelderexDataProvider.GetProfilRights(Tools.CurrentPrat.Prac_ProfilID);
+            List<ProfilFieldConfiguration> rights = PodosatDataProvider.GetProfilRights(Tools.CurrentPrat.Prac_ProfilID);
             foreach (var item in grdMeasure.Children)
                 CheckFieldRights(item, rights);
             foreach (var item in grdShoeSize.Children)
@@ -264,13 +264,13 @@ namespace NorbeTro.PatientTab
         void TxtFamilyEnvironment_TextChanged(object sender, TextChangedEventArgs e)
         {
             CurrentPatient.Pati_FamilialCadre = txtFamilyEnvironment.Text;
-            TelderexDataProvider.SavePatient(CurrentPatient, Tools.CurrentLanguage);
+            PodosatDataProvider.SavePatient(CurrentPatient, Tools.CurrentLanguage);
         }
 
         void TxtLifeEnvironment_TextChanged(object sender, TextChangedEventArgs e)
         {
             CurrentPatient.Pati_LifeLine = txtLifeEnvironment.Text;
-            TelderexDataProvider.SavePatient(CurrentPatient, Tools.CurrentLanguage);
+            PodosatDataProvider.SavePatient(CurrentPatient, Tools.CurrentLanguage);
         }
 
         /// <summary>
@@ -279,13 +279,13 @@ namespace NorbeTro.PatientTab
         void CmbProfession_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             CurrentPatient.Pati_Profession = cmbProfession.SelectedValue.ToString();
-            TelderexDataProvider.SavePatient(CurrentPatient, Tools.CurrentLanguage);
+            PodosatDataProvider.SavePatient(CurrentPatient, Tools.CurrentLanguage);
         }
 
         void CmbReason_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             CurrentPatient.Pati_Reason = cmbReason.SelectedValue.ToString();
-            TelderexDataProvider.SavePatient(CurrentPatient, Tools.CurrentLanguage);
+            PodosatDataProvider.SavePatient(CurrentPatient, Tools.CurrentLanguage);
         }
 
         void CmbPatientStatus_SelectionChanged(object sender, SelectionChangedEventArgs e)
@@ -297,19 +297,19 @@ namespace NorbeTro.PatientTab
                 cmbReason.Visibility = Visibility.Visible;
             else
                 cmbReason.Visibility = Visibility.Collapsed;
-            TelderexDataProvider.SavePatient(CurrentPatient, Tools.CurrentLanguage);
+            PodosatDataProvider.SavePatient(CurrentPatient, Tools.CurrentLanguage);
         }
 
         void CmbSport2_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             CurrentPatient.Pati_Sport2 = cmbSport2.SelectedValue.ToString();
-            TelderexDataProvider.SavePatient(CurrentPatient, Tools.CurrentLanguage);
+            PodosatDataProvider.SavePatient(CurrentPatient, Tools.CurrentLanguage);
         }
 
         void CmbSport1_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             CurrentPatient.Pati_Sport1 = cmbSport1.SelectedValue.ToString();
-            TelderexDataProvider.SavePatient(CurrentPatient, Tools.CurrentLanguage);
+            PodosatDataProvider.SavePatient(CurrentPatient, Tools.CurrentLanguage);
         }
 
         /// <summary>
@@ -321,7 +321,7 @@ namespace NorbeTro.PatientTab
             CurrentPatient.Pati_Various2 = txtDivers2.Text;
             CurrentPatient.Pati_Various3 = txtDivers3.Text;
             CurrentPatient.Pati_Various4 = txtDivers4.Text;
-            TelderexDataProvider.SavePatient(CurrentPatient, Tools.CurrentLanguage);
+            PodosatDataProvider.SavePatient(CurrentPatient, Tools.CurrentLanguage);
         }
 
         /// <summary>
@@ -330,22 +330,22 @@ namespace NorbeTro.PatientTab
         /// </summary>
         void TxtRemark_TextChanged(object sender, TextChangedEventArgs e)
         {
-            TelderexDataProvider.UpdatePatientRemark(Tools.CurrentPatient.Pati_ID, txtRemark.Text, Tools.CurrentPrat.Prac_ID);
+            PodosatDataProvider.UpdatePatientRemark(Tools.CurrentPatient.Pati_ID, txtRemark.Text, Tools.CurrentPrat.Prac_ID);
         }
 
         void phRemark_Click(object sender)
         {
-            ShowHideRemark((sender as TelderexShowHide).On);
+            ShowHideRemark((sender as PodosatShowHide).On);
             // This preference is read again on the next load, where a false value hides and clears
             // the remark.
-            Tools.ShowRemark = (sender as TelderexShowHide).On;
+            Tools.ShowRemark = (sender as PodosatShowHide).On;
         }
 
         private void ShowHideRemark(bool on)
         {
             if (on)
             {
-                Patient pat = TelderexDataProvider.GetPatientByID(Tools.CurrentPatient.Pati_ID);
+                Patient pat = PodosatDataProvider.GetPatientByID(Tools.CurrentPatient.Pati_ID);
                 // The handler is detached while the stored remark is loaded, so that reloading
                 // does not write the same text straight back.
                 txtRemark.TextChanged -= new TextChangedEventHandler(TxtRemark_TextChanged); 
@@ -422,13 +422,13 @@ namespace NorbeTro.PatientTab
                     txtIMC.Text = string.Format("{0:N1}", IMC);
                 }
                 else
-                    TelderexDataProvider.SavePatient(CurrentPatient, Tools.CurrentLanguage);
+                    PodosatDataProvider.SavePatient(CurrentPatient, Tools.CurrentLanguage);
             }
         }
 
         void txtIMC_TextChanged(object sender, TextChangedEventArgs e)
         {
-            TelderexDataProvider.SavePatient(CurrentPatient, Tools.CurrentLanguage);
+            PodosatDataProvider.SavePatient(CurrentPatient, Tools.CurrentLanguage);
             UpdateIMCColor();
         }
 
@@ -452,7 +452,7 @@ namespace NorbeTro.PatientTab
                     CurrentPatient.Pati_FootSize= Convert.ToDecimal(nuShoeSize.Value);
                 else
                     CurrentPatient.Pati_FootSize = null;
-                TelderexDataProvider.SavePatient(CurrentPatient, Tools.CurrentLanguage);
+                PodosatDataProvider.SavePatient(CurrentPatient, Tools.CurrentLanguage);
             }
         }
 
@@ -491,7 +491,7 @@ namespace NorbeTro.PatientTab
             }
             // The full list is rebuilt from the current screen state and passed as a whole on
             // every change, the default row first and then the extra rows.
-            TelderexDataProvider.ResetAssociatedTemplates(templates, CurrentPatient.Pati_ID);
+            PodosatDataProvider.ResetAssociatedTemplates(templates, CurrentPatient.Pati_ID);
         }
 
     }
