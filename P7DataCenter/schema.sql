@@ -214,6 +214,15 @@ CREATE TABLE examvalue (
 
 INSERT INTO practitioner VALUES ('prac1', 'Marie', 'DUPONT', 'agency1', 'hq1', 'FR', 'admin', 'fr');
 
+-- One patient with an appointment and a workshop project, for the examples.
+INSERT INTO patient (pati_id, pati_fullname, pati_firstname, pati_lastname, pati_practicionerid, pati_gender, pati_title,
+    pati_countrycode, pati_status, pati_footsize)
+VALUES ('pati1', 'Jean MARTIN', 'Jean', 'MARTIN', 'prac1', 'male', 'mr', 'FR', 'active', 42);
+INSERT INTO appointment (appo_id, appo_patientid, appo_practicionerid, appo_startdate, appo_subject)
+VALUES ('appo1', 'pati1', 'prac1', '2024-01-15 09:00', 'Consultation');
+INSERT INTO workshopproject (proj_id, proj_patientid, proj_type, proj_templatethickness)
+VALUES ('proj1', 'pati1', 'MONO-BLOCK-MILLED', 2);
+
 INSERT INTO parameter (param_profilid, param_name, param_value) VALUES
     ('admin', 'Divers_Text_1', 'Divers 1'),
     ('admin', 'Divers_Text_2', 'Divers 2'),
