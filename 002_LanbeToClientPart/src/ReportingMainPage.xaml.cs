@@ -185,20 +185,23 @@ namespace LanbeTo.ClientPart
 
                 foreach (var item in selectedQueueReports)
                 {
-                    ZalsatiaReportTemplates queueTemplate = queueTemplates.FirstOrDefault(ro => ro.Temp_ModulCode == item.Code + "-compare");
-
-                    if (queueTemplate != null)
+                    foreach (var queue in queueTemplates.Where(ro => ro.Temp_ModulCode == item.Code + "-compare"))
                     {
-                        if (sectionIndex > 0)
-                            InsertPageBreak();
+                        ZalsatiaReportTemplates queueTemplate = queueTemplates.FirstOrDefault(ro => ro.Temp_ModulCode == queue.Temp_ModulCode);
 
-                        foreach (var row in queueTemplate.ZalsatiaTemplateRows.OrderBy(ro => ro.Row_Order))
+                        if (queueTemplate != null)
                         {
-                            radRichTextBox.Document.MeasureAndArrangeInDefaultSize();
-                            GenerateHtmlDocumentFromRow(row, item.ID1, item.ID2, WorkshopProjectID);
+                            if (sectionIndex > 0)
+                                InsertPageBreak();
+
+                            foreach (var row in queueTemplate.ZalsatiaTemplateRows.OrderBy(ro => ro.Row_Order))
+                            {
+                                radRichTextBox.Document.MeasureAndArrangeInDefaultSize();
+                                GenerateHtmlDocumentFromRow(row, item.ID1, item.ID2, WorkshopProjectID);
+                            }
                         }
+                        sectionIndex++;
                     }
-                    sectionIndex++;
                 }
 
                 if (lightTemplates.Any(ro => ro.Temp_HasFooter.GetValueOrDefault()) || queueTemplates.Any(ro => ro.Temp_HasFooter.GetValueOrDefault()))
