@@ -56,7 +56,7 @@ namespace P7DataCenter
         public string FullName => (Pati_FirstName + " " + Pati_LastName).Trim();
 
         // The patient's shoe size (the foot size of the record).
-        public decimal? ShoeSize => Pati_FootSize;
+        public decimal ShoeSize => Pati_FootSize ?? 0;
     }
 
     // One insole associated with a patient (table patient_template); Pate_Default marks the main row.

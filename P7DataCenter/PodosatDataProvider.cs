@@ -52,13 +52,13 @@ namespace P7DataCenter
             }
         }
 
-        // The other patients living at the same address and post code.
+        // The other patients living at the same address and post code (none without an address).
         public static List<Patient> GetHousehold(Patient patient)
         {
             using (var db = Connection())
             {
                 return db.Query<Patient>(
-                    "SELECT * FROM patient WHERE pati_address = @Pati_Address AND pati_postcode = @Pati_PostCode AND pati_id <> @Pati_ID " +
+                    "SELECT * FROM patient WHERE pati_address <> '' AND pati_address = @Pati_Address AND pati_postcode = @Pati_PostCode AND pati_id <> @Pati_ID " +
                     "ORDER BY pati_lastname, pati_firstname",
                     new { patient.Pati_Address, patient.Pati_PostCode, Pati_ID = patient.Pati_ID ?? "" }).ToList();
             }
@@ -295,11 +295,12 @@ namespace P7DataCenter
         private const string CityItems =
             "SELECT city_id AS Value, city_name AS Display, city_postcode || ' ' || city_name AS CombinedValue, city_postcode AS Tag FROM city ";
 
+        // The cities whose post code starts with the text typed.
         public static List<CustomItem> GetCitiesByPostcode(string postCode)
         {
             using (var db = Connection())
             {
-                return db.Query<CustomItem>(CityItems + "WHERE city_postcode = @postCode ORDER BY city_name", new { postCode }).ToList();
+                return db.Query<CustomItem>(CityItems + "WHERE city_postcode LIKE @postCode || '%' ORDER BY city_name", new { postCode }).ToList();
             }
         }
 

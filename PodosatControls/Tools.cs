@@ -69,13 +69,13 @@ namespace PodosatControls
         /// </summary>
         public static string PatientsRoot { get; set; } = EndWithSeparator(ConfigurationManager.AppSettings["PatientsRoot"]);
         /// <summary>
-        /// Composite format of a date.
+        /// Composite format of a date (appSettings DateFormat).
         /// </summary>
-        public static string DateFormat { get; set; } = "{0:dd/MM/yyyy}";
+        public static string DateFormat { get; set; } = ConfigurationManager.AppSettings["DateFormat"] ?? "{0:dd/MM/yyyy}";
         /// <summary>
-        /// Composite format of a date and time.
+        /// Composite format of a date and time (appSettings DateTimeFormat).
         /// </summary>
-        public static string DateTimeFormat { get; set; } = "{0:dd/MM/yyyy HH:mm}";
+        public static string DateTimeFormat { get; set; } = ConfigurationManager.AppSettings["DateTimeFormat"] ?? "{0:dd/MM/yyyy HH:mm}";
 
         public static string ProductName { get; set; } = "Podosat";
         /// <summary>
@@ -189,7 +189,7 @@ namespace PodosatControls
         /// </summary>
         public static ServiceClient GenerateServiceReference()
         {
-            return new ServiceClient(new BasicHttpBinding { MaxReceivedMessageSize = int.MaxValue },
+            return new ServiceClient(new BasicHttpBinding { MaxReceivedMessageSize = int.MaxValue, ReaderQuotas = System.Xml.XmlDictionaryReaderQuotas.Max },
                 new EndpointAddress(ConfigurationManager.AppSettings["Podosat7ServiceAddress"]));
         }
 

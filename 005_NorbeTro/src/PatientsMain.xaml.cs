@@ -26,10 +26,11 @@ namespace NorbeTro
         public PatientsMain()
         {
             InitializeComponent();
-            // The session comes from App.config: the practitioner, the user's language and the admin profile.
+            // The session comes from App.config: the practitioner, the user's language, the admin profile and its edit mode.
             Tools.MainWindow = this;
             Tools.CurrentLanguage = ConfigurationManager.AppSettings["Language"];
             Tools.AdminProfilID = ConfigurationManager.AppSettings["AdminProfilID"];
+            Tools.ProfilEditMode = ConfigurationManager.AppSettings["ProfilEditMode"] == "true";
             Tools.CurrentPrat = PodosatDataProvider.GetPractitionerByID(ConfigurationManager.AppSettings["PractitionerID"]);
             LoadPatients();
         }

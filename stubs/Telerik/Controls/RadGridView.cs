@@ -1,5 +1,6 @@
 // Stand-in of Telerik's RadGridView (not the real suite), written from its callers: a WPF DataGrid with the
 // members CallaTia's MainWindow uses.
+using System;
 using System.Collections;
 using System.Windows;
 using System.Windows.Controls;
@@ -32,9 +33,10 @@ namespace Telerik.Windows.Controls
             set { Cursor = value ? Cursors.Wait : null; }
         }
 
+        // Refreshes once the caller is done: MainWindow calls it while it walks Items.
         public void Rebind()
         {
-            Items.Refresh();
+            Dispatcher.BeginInvoke(new Action(Items.Refresh));
         }
     }
 
