@@ -207,7 +207,8 @@ CREATE TABLE printingqueue (
 CREATE TABLE examvalue (
     exva_examid text NOT NULL,
     exva_name text NOT NULL,
-    exva_value text
+    exva_value text,
+    PRIMARY KEY (exva_examid, exva_name)
 );
 
 -- Seed rows.

@@ -14,6 +14,7 @@ using Telerik.Windows.Documents.UI;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Drawing.Printing;
 using System.IO;
 using System.Linq;
 using Telerik.Windows.Controls;

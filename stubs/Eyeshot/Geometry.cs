@@ -98,18 +98,10 @@ namespace devDept.Geometry
 
     public class Quaternion
     {
+        // The stand-in draws nothing, so a camera rotation is not kept.
         public Quaternion(double x, double y, double z, double w)
         {
-            X = x;
-            Y = y;
-            Z = z;
-            W = w;
         }
-
-        public double X { get; }
-        public double Y { get; }
-        public double Z { get; }
-        public double W { get; }
     }
 
     public static class Utility

@@ -70,7 +70,7 @@ namespace devDept.Eyeshot.Milling
             Entities = new List<Entity>(ents);
         }
 
-        public List<Entity> Entities { get; }
+        internal List<Entity> Entities { get; }
     }
 
     public abstract class Machining : WorkUnit

@@ -19,8 +19,8 @@ namespace devDept.Eyeshot.Translators
             FileName = fileName;
         }
 
-        public string FileName { get; }
-        public List<Entity> Entities { get; } = new List<Entity>();
+        internal string FileName { get; }
+        internal List<Entity> Entities { get; } = new List<Entity>();
 
         /// <summary>
         /// Adds what DoWork read at the end of the design's entity list.
@@ -87,7 +87,7 @@ namespace devDept.Eyeshot.Translators
             Design = design;
         }
 
-        public Design Design { get; }
+        internal Design Design { get; }
     }
 
     public class WriteParamsWithMaterials : WriteParams

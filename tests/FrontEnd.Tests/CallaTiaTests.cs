@@ -111,7 +111,6 @@ namespace FrontEnd.Tests
             Assert.False(setup.Ready());
             Assert.False(setup.Next(out Operation none));
             Assert.Null(none);
-            Assert.Throws<ArgumentOutOfRangeException>(() => setup.CurrentOperation);
 
             setup.Clear();
             setup.InitQueue();

@@ -25,6 +25,7 @@ namespace Telerik.Windows.Controls
         public RadRichTextBox()
         {
             VerticalScrollBarVisibility = ScrollBarVisibility.Auto;
+            Document = new RadDocument();
         }
 
         public new RadDocument Document

@@ -169,10 +169,7 @@ namespace Telerik.Windows.Documents.Model
     {
         public Break(BreakType type)
         {
-            BreakType = type;
         }
-
-        public BreakType BreakType { get; private set; }
     }
 
     public class Table : Block
@@ -211,11 +208,8 @@ namespace Telerik.Windows.Documents.Model
     {
         public TableWidthUnit(TableWidthUnitType type, double value)
         {
-            Type = type;
             Value = value;
         }
-
-        public TableWidthUnitType Type { get; private set; }
 
         public double Value { get; private set; }
     }
