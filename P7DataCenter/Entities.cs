@@ -62,7 +62,6 @@ namespace P7DataCenter
     // One insole associated with a patient (table patient_template); Pate_Default marks the main row.
     public class Patient_Template
     {
-        public string Pate_ID { get; set; }
         public string Pate_PatientID { get; set; }
         public string Pate_TemplateID { get; set; }
         public byte? Pate_ShoeSize { get; set; }
@@ -72,8 +71,6 @@ namespace P7DataCenter
     // The rights of one field (control name or section key) for a profile.
     public class ProfilFieldConfiguration
     {
-        public string Conf_ID { get; set; }
-        public string Conf_ProfilID { get; set; }
         public string Conf_FieldName { get; set; }
         public bool? Conf_View { get; set; }
         public bool? Conf_Edit { get; set; }
@@ -83,9 +80,6 @@ namespace P7DataCenter
     // A named setting of a profile.
     public class Parameter
     {
-        public string Param_ID { get; set; }
-        public string Param_ProfilID { get; set; }
-        public string Param_Name { get; set; }
         public string Param_Value { get; set; }
     }
 
@@ -99,7 +93,6 @@ namespace P7DataCenter
     public class Reminder
     {
         public string Remi_ID { get; set; }
-        public string Remi_PatientID { get; set; }
         public DateTime? Remi_Date { get; set; }
         public string Remi_Text { get; set; }
         public string Remi_CreatedBy { get; set; }
@@ -124,8 +117,6 @@ namespace P7DataCenter
     public class Practitioner
     {
         public string Prac_ID { get; set; }
-        public string Prac_FirstName { get; set; }
-        public string Prac_LastName { get; set; }
         public string Prac_AgencyID { get; set; }
         public string Prac_HeadQuarterID { get; set; }
         public string Prac_Country { get; set; }
@@ -136,10 +127,7 @@ namespace P7DataCenter
     public class Appointment
     {
         public string Appo_ID { get; set; }
-        public string Appo_PatientID { get; set; }
-        public string Appo_PracticionerID { get; set; }
         public DateTime? Appo_StartDate { get; set; }
-        public DateTime? Appo_EndDate { get; set; }
         public string Appo_Subject { get; set; }
     }
 
@@ -158,7 +146,6 @@ namespace P7DataCenter
         public string Temp_ID { get; set; }
         public string Temp_Name { get; set; }
         public string Temp_ModulCode { get; set; }
-        public string Temp_PracticionerID { get; set; }
         public bool? Temp_HasHeader { get; set; }
         public bool? Temp_HasFooter { get; set; }
         public List<ZalsatiaTemplateRows> ZalsatiaTemplateRows { get; set; } = new List<ZalsatiaTemplateRows>();
@@ -177,7 +164,6 @@ namespace P7DataCenter
     // The HTML content of one column of a template row.
     public class ZalsatiaRowContent
     {
-        public string Cont_ID { get; set; }
         public string Cont_RowID { get; set; }
         public int Cont_ColumIndex { get; set; }
         public string Cont_Content { get; set; }
@@ -186,9 +172,6 @@ namespace P7DataCenter
     // A letterhead block (header-left, footer-entire-line...) of a practitioner.
     public class ZalsatiaReportTemplateStaticContent
     {
-        public string Stco_ID { get; set; }
-        public string Stco_PracticionerID { get; set; }
-        public string Stco_Type { get; set; }
         public string Stco_Content { get; set; }
     }
 }

@@ -493,7 +493,7 @@ namespace P7DataCenter
             using (var db = Connection())
             {
                 return db.Query<PrintingQueueVM>(
-                    "SELECT q.prqu_id AS ID, q.prqu_code AS Code, q.prqu_id1 AS ID1, q.prqu_id2 AS ID2, t.temp_name AS Caption FROM printingqueue q " +
+                    "SELECT q.prqu_code AS Code, q.prqu_id1 AS ID1, q.prqu_id2 AS ID2, t.temp_name AS Caption FROM printingqueue q " +
                     "LEFT JOIN zalsatiareporttemplates t ON t.temp_modulcode = q.prqu_code || '-compare' AND t.temp_practicionerid IS NULL " +
                     "WHERE q.prqu_patientid = @patientId ORDER BY q.prqu_code", new { patientId }).ToList();
             }

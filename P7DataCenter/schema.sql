@@ -159,7 +159,6 @@ CREATE TABLE appointment (
     appo_patientid text,
     appo_practicionerid text,
     appo_startdate timestamp NOT NULL,
-    appo_enddate timestamp,
     appo_subject text
 );
 

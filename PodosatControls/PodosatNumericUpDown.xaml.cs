@@ -11,7 +11,6 @@ namespace PodosatControls
     {
         private double? value;
         private bool updatingText = false;
-        private bool isReadonly = false;
 
         /// <summary>
         /// Occurs on every change of the value, typed, clicked or set from code.
@@ -39,10 +38,9 @@ namespace PodosatControls
         /// </summary>
         public bool Readonly
         {
-            get { return isReadonly; }
+            get { return txtValue.IsReadOnly; }
             set
             {
-                isReadonly = value;
                 txtValue.IsReadOnly = value;
                 btnUp.IsEnabled = !value;
                 btnDown.IsEnabled = !value;

@@ -74,7 +74,6 @@ namespace Examples
             Tools.CurrentAppointment = new Appointment
             {
                 Appo_ID = appointment.Appo_ID,
-                Appo_PatientID = PatientID,
                 Appo_StartDate = appointment.Appo_StartDate,
                 Appo_Subject = appointment.Appo_Subject
             };

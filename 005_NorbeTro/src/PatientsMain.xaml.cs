@@ -17,7 +17,6 @@ namespace NorbeTro
         /// </summary>
         public enum Mode { List, Edit }
 
-        private Mode currentMode = Mode.List;
         /// <summary>
         /// Tab the patient view opens on. -1 keeps the tab chosen by the XAML.
         /// </summary>
@@ -40,7 +39,7 @@ namespace NorbeTro
         /// </summary>
         public Mode CurrentMode
         {
-            get { return currentMode; }
+            get { return ccPatient.Content == null ? Mode.List : Mode.Edit; }
             set
             {
                 if (value == Mode.Edit)
@@ -49,7 +48,6 @@ namespace NorbeTro
                 }
                 else
                 {
-                    currentMode = Mode.List;
                     ccPatient.Content = null;
                     ccPatient.Visibility = Visibility.Collapsed;
                     lstPatients.Visibility = Visibility.Visible;
@@ -83,7 +81,6 @@ namespace NorbeTro
 
         private void ShowPatientView(PatientEdit patientEdit)
         {
-            currentMode = Mode.Edit;
             ccPatient.Content = patientEdit;
             lstPatients.Visibility = Visibility.Collapsed;
             ccPatient.Visibility = Visibility.Visible;

@@ -11,12 +11,10 @@ namespace PodosatControls.SecondaryControls.Patient
         public Reminder CurrentReminder { get; private set; }
 
         /// <param name="reminder">Reminder</param>
-        /// <param name="patientId">Patient of the reminder; a reminder not yet written has none</param>
+        /// <param name="patientId">Patient of the reminder; not kept, as the reminders are written by patient id</param>
         public PatientReminderView(Reminder reminder, string patientId = null)
         {
             InitializeComponent();
-            if (patientId != null)
-                reminder.Remi_PatientID = patientId;
             CurrentReminder = reminder;
             tbDate.Text = reminder.Remi_Date.HasValue ? string.Format(Tools.DateFormat, reminder.Remi_Date.Value) : "";
             tbText.Text = reminder.Remi_Text;

@@ -13,7 +13,6 @@ namespace PodosatControls.SecondaryControls.Patient
     public partial class ucPatientReminders : UserControl
     {
         private string patientId;
-        private string lockedBy;
         private PatientReminderEdit editor;
 
         public ucPatientReminders(string patientId)
@@ -21,7 +20,7 @@ namespace PodosatControls.SecondaryControls.Patient
             InitializeComponent();
             this.patientId = patientId;
             foreach (Reminder rem in PodosatDataProvider.GetRemindersOfPatient(patientId))
-                spReminders.Children.Add(new PatientReminderView(rem, patientId));
+                spReminders.Children.Add(new PatientReminderView(rem));
         }
 
         /// <summary>
@@ -29,10 +28,9 @@ namespace PodosatControls.SecondaryControls.Patient
         /// </summary>
         public string LockedBy
         {
-            get { return lockedBy; }
+            get { return tbLockedBy.Text; }
             set
             {
-                lockedBy = value;
                 bool locked = !string.IsNullOrEmpty(value);
                 tbLockedBy.Text = value;
                 btnNewReminder.Visibility = locked ? Visibility.Collapsed : Visibility.Visible;
@@ -59,7 +57,7 @@ namespace PodosatControls.SecondaryControls.Patient
         {
             if (!editor.CanSaveReminder())
                 return;
-            spReminders.Children.Add(new PatientReminderView(editor.CurrentReminder, patientId));
+            spReminders.Children.Add(new PatientReminderView(editor.CurrentReminder));
             CloseEditor();
             List<Reminder> reminders = spReminders.Children.OfType<PatientReminderView>().Select(ro => ro.CurrentReminder).ToList();
             PodosatDataProvider.AssociateReminders(patientId, reminders, Tools.CurrentPrat.Prac_ID);

@@ -162,7 +162,7 @@ namespace Telerik.Windows.Documents.Model
             Text = text ?? string.Empty;
         }
 
-        public string Text { get; set; }
+        public string Text { get; }
     }
 
     public class Break : Inline
