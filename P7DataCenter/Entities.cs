@@ -128,7 +128,6 @@ namespace P7DataCenter
     {
         public string Appo_ID { get; set; }
         public DateTime? Appo_StartDate { get; set; }
-        public string Appo_Subject { get; set; }
     }
 
     // An insole project of the workshop.

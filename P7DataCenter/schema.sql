@@ -1,8 +1,4 @@
 -- P7DataCenter: the tables the program reads, and the plainest seed rows the screens need.
--- Create the database (as the postgres user):
---   psql -c "CREATE ROLE p7 LOGIN PASSWORD 'p7'"
---   psql -c "CREATE DATABASE p7datacenter OWNER p7"
---   PGPASSWORD=p7 psql -h localhost -U p7 -d p7datacenter -f P7DataCenter/schema.sql
 -- Ids are text; new rows get a uuid.
 
 CREATE TABLE practitioner (

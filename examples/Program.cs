@@ -74,8 +74,7 @@ namespace Examples
             Tools.CurrentAppointment = new Appointment
             {
                 Appo_ID = appointment.Appo_ID,
-                Appo_StartDate = appointment.Appo_StartDate,
-                Appo_Subject = appointment.Appo_Subject
+                Appo_StartDate = appointment.Appo_StartDate
             };
         }
 

@@ -56,7 +56,7 @@ namespace ValteTo
             // sit under the patient folder in "Courriers", one subfolder per appointment id.
             string folderpath = Tools.PatientsRoot + Tools.CurrentPatient.Pati_ID + "\\Courriers\\" + appo_id;
             // The right-hand panel is emptied on each click and gets one entry per letter, opened with
-            // the system's default program. An appointment with no folder shows no letters.
+            // the system's default program.
             StackPanel spLetters = new StackPanel();
             brdRight.Child = spLetters;
             // An appointment with no letters filed has no folder and is skipped.

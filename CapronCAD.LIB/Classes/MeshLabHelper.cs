@@ -21,7 +21,8 @@ namespace CapronCAD.LIB.Classes
         }
 
         /// <summary>
-        /// Remeshes to even triangles of 1 mm edges for the printing program.
+        /// Remeshes for the printing program: three passes of isotropic remeshing towards 1 mm edges,
+        /// so a coarse mesh gets finer but need not reach 1 mm.
         /// </summary>
         public static void IsotropicRemeshForSensor(string srcStl, string dstStl)
         {

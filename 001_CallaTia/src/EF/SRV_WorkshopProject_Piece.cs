@@ -3,9 +3,8 @@ namespace CallaTia.EF
     public partial class SRV_WorkshopProject_Piece
     {
         /// <summary>
-        /// One piece of a workshop project, by PrPi_ProjectID.
+        /// One piece of a workshop project.
         /// </summary>
         public string PrPi_ID { get; set; }
-        public string PrPi_ProjectID { get; set; }
     }
 }

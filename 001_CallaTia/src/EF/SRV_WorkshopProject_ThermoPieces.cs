@@ -3,9 +3,8 @@ namespace CallaTia.EF
     public partial class SRV_WorkshopProject_ThermoPieces
     {
         /// <summary>
-        /// One thermoformed piece of a workshop project, by PrTp_ProjectID.
+        /// One thermoformed piece of a workshop project.
         /// </summary>
         public string PrTp_ID { get; set; }
-        public string PrTp_ProjectID { get; set; }
     }
 }

@@ -47,13 +47,11 @@ CREATE TABLE dbo.SRV_WorkhshopProject_HollowingFilling (
 );
 
 CREATE TABLE dbo.SRV_WorkshopProject_Piece (
-    PrPi_ID        nvarchar(50) NOT NULL PRIMARY KEY,
-    PrPi_ProjectID nvarchar(50) NULL
+    PrPi_ID nvarchar(50) NOT NULL PRIMARY KEY
 );
 
 CREATE TABLE dbo.SRV_WorkshopProject_ThermoPieces (
-    PrTp_ID        nvarchar(50) NOT NULL PRIMARY KEY,
-    PrTp_ProjectID nvarchar(50) NULL
+    PrTp_ID nvarchar(50) NOT NULL PRIMARY KEY
 );
 
 -- One row per station (Post_PCName = the machine name), with its type CF, ISO or SM.

@@ -47,12 +47,5 @@ namespace PodosatControls.SecondaryControls.Prescriber
         {
             get { return chkMainDoctor.IsChecked == true; }
         }
-
-        private void cmbPrescriber_SelectionChanged(object sender, SelectionChangedEventArgs e)
-        {
-            // A chosen prescriber brings his usual role.
-            if (cmbPrescriber.SelectedItem is VPrescriber pres)
-                cmbType.SelectedValue = pres.Pres_TypeCode;
-        }
     }
 }
