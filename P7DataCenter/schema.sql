@@ -211,9 +211,10 @@ CREATE TABLE examvalue (
 INSERT INTO practitioner VALUES ('prac1', 'Marie', 'DUPONT', 'agency1', 'hq1', 'FR', 'admin', 'fr');
 
 -- One patient with an appointment and a workshop project, for the examples.
-INSERT INTO patient (pati_id, pati_fullname, pati_firstname, pati_lastname, pati_practicionerid, pati_gender, pati_title,
-    pati_countrycode, pati_status, pati_footsize)
-VALUES ('pati1', 'Jean MARTIN', 'Jean', 'MARTIN', 'prac1', 'male', 'mr', 'FR', 'active', 42);
+-- Names in upper case, as PatientEdit's name filter lets them through.
+INSERT INTO patient (pati_id, pati_fullname, pati_firstname, pati_lastname, pati_birthdate, pati_practicionerid, pati_gender,
+    pati_title, pati_countrycode, pati_status, pati_footsize)
+VALUES ('pati1', 'JEAN MARTIN', 'JEAN', 'MARTIN', '1970-05-12', 'prac1', 'male', 'mr', 'FR', 'active', 42);
 INSERT INTO appointment (appo_id, appo_patientid, appo_practicionerid, appo_startdate, appo_subject)
 VALUES ('appo1', 'pati1', 'prac1', '2024-01-15 09:00', 'Consultation');
 INSERT INTO workshopproject (proj_id, proj_patientid, proj_type, proj_templatethickness)
@@ -224,6 +225,10 @@ INSERT INTO parameter (param_profilid, param_name, param_value) VALUES
     ('admin', 'Divers_Text_2', 'Divers 2'),
     ('admin', 'Divers_Text_3', 'Divers 3'),
     ('admin', 'Divers_Text_4', 'Divers 4');
+
+-- The last name is required on the patient screen (which then also requires the birth date).
+INSERT INTO profilfieldconfiguration (conf_profilid, conf_fieldname, conf_view, conf_edit, conf_required)
+VALUES ('admin', 'Pati_LastName', true, true, true);
 
 INSERT INTO city (city_postcode, city_name, city_countrycode) VALUES
     ('75001', 'Paris', 'FR'),
@@ -295,6 +300,16 @@ FROM (VALUES
     ('New member', 'Nouveau membre'), ('Save', 'Enregistrer')
 ) AS t(code, fr)
 CROSS JOIN LATERAL (VALUES ('fr', fr), ('en', code)) AS l(lang, cap);
+
+-- Tab headers of the patient screen (by name).
+INSERT INTO caption (capt_family, capt_code, capt_lang, capt_caption)
+SELECT 'PatientEdit', code, lang, cap
+FROM (VALUES
+    ('tb_GeneralInformations', 'Informations générales', 'General informations'),
+    ('tb_OtherInformations', 'Autres informations', 'Other informations'), ('tb_Anamnese', 'Anamnèse', 'Anamnesis'),
+    ('tb_MedicalTeam', 'Équipe médicale', 'Medical team'), ('tbDocumentManager', 'Documents', 'Documents')
+) AS t(code, fr, en)
+CROSS JOIN LATERAL (VALUES ('fr', fr), ('en', en)) AS l(lang, cap);
 
 -- The default report templates (one row of one column each) and their "-compare" forms.
 INSERT INTO zalsatiareporttemplates (temp_id, temp_name, temp_modulcode, temp_hasheader, temp_hasfooter)

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Data;
 using P7DataCenter;
 using P7DataCenter.Models;
 
@@ -16,8 +17,8 @@ namespace PodosatControls
         /// Sets the texts of the elements under root from the captions of the screen's family in
         /// Tools.CurrentLanguage. The caption code is the element's Uid, or its name when it has no
         /// Uid. A text block gets its Text, a tab or a group box its Header, a button or a label its
-        /// Content; any other control (an input) keeps its label in its Uid, which then holds the caption. Images are
-        /// left alone (their Uid is a section key).
+        /// Content; any other control (an input) keeps its label in its Uid, which then holds the caption, and an
+        /// input in a grid shows that Uid in a text block above it. Images are left alone (their Uid is a section key).
         /// </summary>
         /// <param name="root">Root of the screen</param>
         /// <param name="screen">Caption family of the screen</param>
@@ -34,6 +35,8 @@ namespace PodosatControls
             if (element is FrameworkElement fe && !(element is Image))
             {
                 string key = string.IsNullOrEmpty(fe.Uid) ? fe.Name : fe.Uid;
+                bool input = fe is Control && !(fe is HeaderedContentControl)
+                    && !(fe is ContentControl content && (content.Content == null || content.Content is string));
                 string caption;
                 if (!string.IsNullOrEmpty(key) && captions.TryGetValue(key, out caption))
                 {
@@ -46,10 +49,28 @@ namespace PodosatControls
                     else if (fe is Control)
                         fe.Uid = caption;
                 }
+                if (input && !string.IsNullOrEmpty(fe.Uid) && fe.Parent is Grid grid)
+                    AddLabel(fe, grid);
             }
 
             foreach (object child in LogicalTreeHelper.GetChildren(element).OfType<DependencyObject>().ToList())
                 SetTexts((DependencyObject)child, captions);
+        }
+
+        // The label of an input, added once: a text block bound to the input's Uid (so texts written
+        // there later show too) and to its visibility, in its cell, at the top, at its left margin.
+        private static void AddLabel(FrameworkElement input, Grid grid)
+        {
+            if (grid.Children.OfType<TextBlock>().Any(ro => ro.Tag == input))
+                return;
+            TextBlock label = new TextBlock() { Tag = input, VerticalAlignment = VerticalAlignment.Top, Margin = new Thickness(input.Margin.Left, 0, 0, 0) };
+            label.SetBinding(TextBlock.TextProperty, new Binding("Uid") { Source = input });
+            label.SetBinding(UIElement.VisibilityProperty, new Binding("Visibility") { Source = input });
+            Grid.SetRow(label, Grid.GetRow(input));
+            Grid.SetColumn(label, Grid.GetColumn(input));
+            Grid.SetRowSpan(label, Grid.GetRowSpan(input));
+            Grid.SetColumnSpan(label, Grid.GetColumnSpan(input));
+            grid.Children.Add(label);
         }
 
         /// <summary>
