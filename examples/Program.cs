@@ -47,11 +47,14 @@ namespace Examples
                     Show("Divers", new ucDivers());
                     break;
                 case "GCodeGenerator":
-                    SetSession();
+                    // The program that shows the Eyeshot screens unlocks Eyeshot first, as CallaTia's App does.
+                    devDept.LicenseManager.Unlock("YOUR-EYESHOT-LICENSE-KEY");
+                    SetAppointment();
                     Show("Génération du G-code", new GCodeGenerator(ProjectID));
                     break;
                 case "STLExporter":
-                    SetSession();
+                    devDept.LicenseManager.Unlock("YOUR-EYESHOT-LICENSE-KEY");
+                    SetAppointment();
                     Show("Export STL", new STLExporter(ProjectID));
                     break;
                 case "Printer3D":
@@ -68,8 +71,14 @@ namespace Examples
         static void SetSession()
         {
             Tools.CurrentPrat = PodosatDataProvider.GetPractitionerByID(PractitionerID);
-            Tools.CurrentLanguage = Tools.CurrentPrat.Prac_Language;
             Tools.CurrentPatient = PodosatDataProvider.GetPatientByID(PatientID);
+            SetAppointment();
+        }
+
+        // All that the export screens read: the language and the appointment.
+        static void SetAppointment()
+        {
+            Tools.CurrentLanguage = PodosatDataProvider.GetPractitionerByID(PractitionerID).Prac_Language;
             AppointmentVM appointment = PodosatDataProvider.GetAppointments(new AppointmentFilter() { PatientId = PatientID }).First();
             Tools.CurrentAppointment = new Appointment
             {
@@ -84,11 +93,14 @@ namespace Examples
         }
 
         // ucDraw is hosted by a Windows Forms form through ElementHost, then loads the drawing
-        // Default.xml of a folder the user picks.
+        // Default.xml of a folder the user picks, over the exam image the user picks.
         static void ShowDraw()
         {
             System.Windows.Forms.FolderBrowserDialog fbd = new System.Windows.Forms.FolderBrowserDialog();
             if (fbd.ShowDialog() != System.Windows.Forms.DialogResult.OK)
+                return;
+            System.Windows.Forms.OpenFileDialog ofd = new System.Windows.Forms.OpenFileDialog() { Filter = "Images|*.png;*.jpg;*.jpeg;*.bmp" };
+            if (ofd.ShowDialog() != System.Windows.Forms.DialogResult.OK)
                 return;
 
             ucDraw draw = new ucDraw("fr-FR", Tools.CurrentPatient.FullName);
@@ -96,7 +108,7 @@ namespace Examples
             draw.CurrentHost = host;
             System.Windows.Forms.Form form = new System.Windows.Forms.Form() { Text = "Dessin", Width = 1200, Height = 800 };
             form.Controls.Add(host);
-            form.Load += (s, e) => draw.LoadDefaultImage("", Path.Combine(fbd.SelectedPath, "Default.xml"), Tools.CurrentAppointment.Appo_ID);
+            form.Load += (s, e) => draw.LoadDefaultImage(ofd.FileName, Path.Combine(fbd.SelectedPath, "Default.xml"), Tools.CurrentAppointment.Appo_ID);
             System.Windows.Forms.Application.Run(form);
         }
     }

@@ -287,6 +287,18 @@ namespace DalriNialib
         #endregion
 
         #region souris
+        public DrawingCanvas()
+        {
+            Focusable = true;
+        }
+
+        // Surface de dessin : elle prend le clavier quand un bouton de la souris s'y enfonce
+        protected override void OnMouseDown(MouseButtonEventArgs e)
+        {
+            base.OnMouseDown(e);
+            Focus();
+        }
+
         protected override void OnMouseLeftButtonDown(MouseButtonEventArgs e)
         {
             base.OnMouseLeftButtonDown(e);
