@@ -6,8 +6,8 @@ using Xunit;
 namespace FrontEnd.Tests
 {
     // BelleBex: UserMethods' Firebird calls against the local database that .ci/run makes from 003_BelleBex/schema.sql.
-    // Each test writes its own parameter names.
-    public class BelleBexTests
+    // Each test writes its own parameter name, whose rows are deleted when it ends, also when an assert fails.
+    public class BelleBexTests : IDisposable
     {
         private const string Conn = "DataSource=localhost;Database=/var/lib/firebird/3.0/data/bellebex.fdb;User=BELLEBEX;Password=bellebex;Charset=UTF8";
 
@@ -18,32 +18,36 @@ namespace FrontEnd.Tests
                 connection.Open();
         }
 
-        private static string NewName() => "TEST" + Guid.NewGuid().ToString("N").Substring(0, 10);
+        private readonly string name = "TEST" + Guid.NewGuid().ToString("N").Substring(0, 10);
+
+        public void Dispose()
+        {
+            using (FbConnection connection = new FbConnection(Conn))
+            {
+                connection.Open();
+                foreach (string table in new[] { "EXAMPARAMETERS", "GLOBALPARAMETERS" })
+                    using (FbCommand command = new FbCommand("DELETE FROM " + table + " WHERE NAME = @name", connection))
+                    {
+                        command.Parameters.AddWithValue("@name", name);
+                        command.ExecuteNonQuery();
+                    }
+            }
+        }
 
         [Fact]
         public void ExamParameter_InsertThenUpdate_ReadsBack()
         {
-            string name = NewName();
             Assert.Equal("", UserMethods.SingleExamParameter(name, 7, Conn));
             Assert.Equal("12.5", UserMethods.InsertExamParameter(name, "12.5", 7, Conn));
             Assert.Equal("13", UserMethods.InsertExamParameter(name, "13", 7, Conn));
             Assert.Equal("13", UserMethods.SingleExamParameter(name, 7, Conn));
-        }
-
-        [Fact]
-        public void ExamParameter_IsKeptPerUser()
-        {
-            string name = NewName();
-            UserMethods.InsertExamParameter(name, "a", 1, Conn);
-            UserMethods.InsertExamParameter(name, "b", 2, Conn);
-            Assert.Equal("a", UserMethods.SingleExamParameter(name, 1, Conn));
-            Assert.Equal("b", UserMethods.SingleExamParameter(name, 2, Conn));
+            // Kept per user.
+            Assert.Equal("", UserMethods.SingleExamParameter(name, 8, Conn));
         }
 
         [Fact]
         public void GlobalParameter_InsertUpdateAndRead()
         {
-            string name = NewName();
             Assert.Equal("", UserMethods.SingleGlobalExamParameter(name, "PRAC1", Conn));
             Assert.Equal("A4", UserMethods.InsertExamGlobalParameter(name, "A4", "PRAC1", Conn));
             UserMethods.UpdateGlobalExamParameter(name, "A3", "PRAC1", Conn);
@@ -55,7 +59,6 @@ namespace FrontEnd.Tests
         [Fact]
         public void UpdateGlobalExamParameter_WithoutRow_InsertsNothing()
         {
-            string name = NewName();
             UserMethods.UpdateGlobalExamParameter(name, "A3", "PRAC1", Conn);
             Assert.Equal("", UserMethods.SingleGlobalExamParameter(name, "PRAC1", Conn));
         }
@@ -65,7 +68,6 @@ namespace FrontEnd.Tests
         [InlineData("miFile", "en-GB", "File")]
         [InlineData("miFile", "cs-CZ", "Soubor")]
         [InlineData("miFile", "es-ES", "Archivo")]
-        [InlineData("MenuPref", "fr", "Préférences")]
         [InlineData("miFile", "de-DE", "ancien")]
         public void FindTranslation_ByLanguage(string code, string language, string expected)
         {

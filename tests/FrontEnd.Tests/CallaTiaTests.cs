@@ -184,12 +184,12 @@ namespace FrontEnd.Tests
 
         // ---- CapronCAD.LIB: MeshLabHelper (meshlabserver needs an X display, e.g. Xvfb) ----
 
-        // A tetrahedron with its apex up: one vertex at the top, three at the bottom.
-        private string WriteTetra(string name)
+        // A tetrahedron with its apex up: one vertex at the top, three at the bottom; its first face turned the wrong way when asked.
+        private string WriteTetra(string name, bool flipFirstFace = false)
         {
             string path = Path.Combine(dir, name);
             var v = new[] { new[] { 100f, 0f, 50f }, new[] { 120f, 0f, 50f }, new[] { 100f, 10f, 50f }, new[] { 100f, 0f, 55f } };
-            var faces = new[] { new[] { 0, 2, 1 }, new[] { 0, 1, 3 }, new[] { 1, 2, 3 }, new[] { 2, 0, 3 } };
+            var faces = new[] { flipFirstFace ? new[] { 0, 1, 2 } : new[] { 0, 2, 1 }, new[] { 0, 1, 3 }, new[] { 1, 2, 3 }, new[] { 2, 0, 3 } };
             using (var w = new BinaryWriter(File.Create(path)))
             {
                 w.Write(new byte[80]);
@@ -251,12 +251,20 @@ namespace FrontEnd.Tests
         {
             string file = WriteTetra("Right_ToProduce.stl");
             MeshLabHelper.IsotropicRemeshForSensor(file, file);
-            int remeshed = ReadTriangles(file).Count;
-            Assert.True(remeshed > 4);
+            Assert.True(ReadTriangles(file).Count > 4);
 
+            // Oriented coherently, every directed edge of a closed mesh meets its reverse.
+            file = WriteTetra("Left_ToProduce.stl", true);
             MeshLabHelper.FaceOrientation(file, file);
-            Assert.Equal(remeshed, ReadTriangles(file).Count);
+            var edges = new HashSet<Tuple<string, string>>();
+            foreach (float[] t in ReadTriangles(file))
+                for (int i = 0; i < 3; i++)
+                    edges.Add(Tuple.Create(Corner(t, i), Corner(t, (i + 1) % 3)));
+            Assert.All(edges, e => Assert.Contains(Tuple.Create(e.Item2, e.Item1), edges));
         }
+
+        private static string Corner(float[] t, int i) =>
+            string.Join(",", t.Skip(3 * i).Take(3).Select(c => Math.Round(c, 3).ToString(CultureInfo.InvariantCulture)));
 
         [Fact]
         public void MeshLab_FailureIsReported()
