@@ -46,7 +46,7 @@ namespace PodosatControls
                         hcc.Header = caption;
                     else if (fe is ContentControl cc && (cc.Content == null || cc.Content is string))
                         cc.Content = caption;
-                    else if (fe is Control)
+                    else if (input)
                         fe.Uid = caption;
                 }
                 if (input && !string.IsNullOrEmpty(fe.Uid) && fe.Parent is Grid grid)
