@@ -91,7 +91,14 @@ namespace CallaTia
                 // The table position passed on is the 1-based index in FrameList, from 1 to 18,
                 // which matches the cell order in RefreshGrids.
                 wndToolPathPreparation wToolPath = new wndToolPathPreparation((FrameList.IndexOf(frame) + 1), footPrintPath, fileName, frame.ProjectNo, frame.Proj_Type, productionType.ToLower());
-                wToolPath.ShowDialog();
+                // A pair that could not be read or milled stops the generation; its error has
+                // been shown.
+                if (footPrintPath == null || wToolPath.ShowDialog() != true)
+                {
+                    brdProcess.Visibility = Visibility.Hidden;
+                    brdProcess.Opacity = 0;
+                    return;
+                }
             }
             // ISO output comes from the toolpath dialogs alone; G-code is appended only for the
             // other types, after every pair has been prepared.
@@ -99,10 +106,9 @@ namespace CallaTia
             {
                 foreach (ucFramePresenter frame in FrameList)
                 {
-                    // writeNumbers is a single field, so every pair here gets the value set by the
-                    // last OpenAndFusionPositifs call.
+                    // Each pair gets the numbers by its own type, as OpenAndFusionPositifs sets them.
                     GCodeHelper.ToGCode(frame.ProjectNo, FrameList.IndexOf(frame) + 1, fileName,
-                  frame.LeftCentroid, frame.RightCentroid, writeNumbers);
+                  frame.LeftCentroid, frame.RightCentroid, frame.Proj_Type == "THERMO-CUSTOM-SHAPE");
                 }
             }
             brdProcess.Visibility = Visibility.Hidden;
@@ -119,10 +125,11 @@ namespace CallaTia
             var stlPath = path + "\\ToMill.stl";
             // The read order fixes the indexes below: left becomes Entities[0] and right becomes
             // Entities[1]. The archive is extracted into a subfolder named after the project,
-            // hence the second ProjectID. If a read fails, ReadScannedFile returns false and the
-            // indexing below throws.
-            ReadScannedFile(System.IO.Path.Combine(path, presenter.ProjectID, "Left_ToProduce.stl"));
-            ReadScannedFile(System.IO.Path.Combine(path, presenter.ProjectID, "Right_ToProduce.stl"));
+            // hence the second ProjectID. If a read fails, ReadScannedFile shows why and the
+            // generation stops.
+            if (!ReadScannedFile(System.IO.Path.Combine(path, presenter.ProjectID, "Left_ToProduce.stl"))
+                || !ReadScannedFile(System.IO.Path.Combine(path, presenter.ProjectID, "Right_ToProduce.stl")))
+                return null;
             Entity sleft = mdlProcess.Entities[0];
             Entity sright = mdlProcess.Entities[1];
             sleft.Color = Color.Red;
@@ -198,7 +205,8 @@ namespace CallaTia
         {
             try
             {
-                // Any failure, including a missing file, returns false instead of throwing.
+                // Any failure, including a missing file, is shown and returns false instead of
+                // throwing.
                 ReadFileAsync readFile = new ReadSTL(fileName);
                 if (readFile != null)
                 {
@@ -214,8 +222,9 @@ namespace CallaTia
                 }
                 return false;
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                LogManager.ParseError(ex, "ReadScannedFile", true);
                 return false;
             }
         }
@@ -261,7 +270,16 @@ namespace CallaTia
             if (!System.IO.Directory.Exists(projectFolder))
             {
                 System.IO.Directory.CreateDirectory(projectFolder);
-                DownloadFiles(projectId, projectFolder);
+                try
+                {
+                    DownloadFiles(projectId, projectFolder);
+                }
+                catch (Exception ex)
+                {
+                    grdProjects.IsBusy = false;
+                    MessageBox.Show(ex.Message);
+                    return;
+                }
             }
 
             string folderPath = System.IO.Path.Combine(projectFolder, projectId);
@@ -390,15 +408,23 @@ namespace CallaTia
         {
             // The service returns the project archive as bytes. It is saved as <id>.zip and
             // extracted into a subfolder <id>, which is fresh because the parent folder was just
-            // created.
-            byte[] data = sc.DownloadProjectFiles(id);
-            string dataPath = System.IO.Path.Combine(downloadDirectory, $"{id}.zip");
-            using (var fs = new FileStream(dataPath, FileMode.Create))
+            // created. On failure the folder goes, so the next click downloads again.
+            try
             {
-                fs.Write(data, 0, data.Length);
-                fs.Flush();
+                byte[] data = sc.DownloadProjectFiles(id);
+                string dataPath = System.IO.Path.Combine(downloadDirectory, $"{id}.zip");
+                using (var fs = new FileStream(dataPath, FileMode.Create))
+                {
+                    fs.Write(data, 0, data.Length);
+                    fs.Flush();
+                }
+                ZipFile.ExtractToDirectory(dataPath, System.IO.Path.Combine(downloadDirectory, id));
             }
-            ZipFile.ExtractToDirectory(dataPath, System.IO.Path.Combine(downloadDirectory, id));
+            catch
+            {
+                Directory.Delete(downloadDirectory, true);
+                throw;
+            }
         }
 
         private void Add_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)

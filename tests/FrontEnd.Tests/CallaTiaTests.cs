@@ -48,12 +48,13 @@ namespace FrontEnd.Tests
             Assert.Equal(",", CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator);
             string job = Path.Combine(dir, "job.iso");
             File.WriteAllText(job, "old");
-            CncHelper.GenerateAndWriteMillingFileFromToolPath(Path3(12.5, 3.25, 1, 20, 3.25, 1.5), CncHelper.MillingMachineType.Vulcan, 1, job);
+            CncHelper.GenerateAndWriteMillingFileFromToolPath(Path3(12.5, 3.25, 1, 1020, 3.25, 1.5), CncHelper.MillingMachineType.Vulcan, 1, job);
 
             string[] lines = File.ReadAllText(job).Split(new[] { "\r\n" }, StringSplitOptions.None);
             Assert.Equal(new[] { "%", "G90", "G28", "S24000", "M03", "G64", "F11000", "G01 Z55.00", "G01 X12.500 Y3.250", "F900", "G01 Z7.45", "F1800" }, lines.Take(12));
             Assert.Equal("X12.500Y3.250Z1.000", lines[12]);
-            Assert.Equal("X20.000Y3.250Z1.500", lines[13]);
+            // No group separator past 1000.
+            Assert.Equal("X1020.000Y3.250Z1.500", lines[13]);
             Assert.Equal(new[] { "", "G01 Z40", "G28", "M5", "%" }, lines.Skip(14).Take(5));
         }
 

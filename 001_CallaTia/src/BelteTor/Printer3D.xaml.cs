@@ -81,11 +81,11 @@ namespace CallaTia.BelteTor
         private void btnBrowse_Click(object sender, RoutedEventArgs e)
         {
             // The file name is cleared so that a cancelled dialog leaves a length of 0.
-            // missingFile and both labels are reset so that an earlier pick cannot block or enable
-            // generation.
+            // missingFile, the source folder and both labels are reset so that an earlier pick
+            // cannot block or enable generation.
             ofd.FileName = "";
             missingFile =string.Empty;
-            tbSourceLeft.Text = tbSourceRight.Text = "";
+            txtSource.Text = tbSourceLeft.Text = tbSourceRight.Text = "";
             ofd.Filter = "Fichiers .stl (*.stl)|*.stl";
             ofd.ShowDialog();
 
@@ -221,9 +221,11 @@ namespace CallaTia.BelteTor
                         // All settings are written before the program starts. Waiting for it
                         // blocks the UI thread until it exits, and only then is the output folder
                         // opened.
-                        System.Diagnostics.Process p = System.Diagnostics.Process.Start(sensorExePath_);
-                        p.WaitForExit();
-                        System.Diagnostics.Process.Start(path);
+                        using (System.Diagnostics.Process p = System.Diagnostics.Process.Start(sensorExePath_))
+                        {
+                            p.WaitForExit();
+                        }
+                        System.Diagnostics.Process.Start(path)?.Dispose();
                     }
                     else
                     {

@@ -61,6 +61,11 @@ namespace CallaTia.ExportPart
                     break;
                 }
             }
+            if (gCodeToolPath == null)
+            {
+                MessageBox.Show("Aucun parcours d'outil n'a été calculé.");
+                return;
+            }
 
             System.Windows.Forms.SaveFileDialog sfd = new System.Windows.Forms.SaveFileDialog();
             sfd.Filter = "Fichiers Iso | *.iso";
@@ -75,10 +80,11 @@ namespace CallaTia.ExportPart
         private void UserControl_Loaded(object sender, RoutedEventArgs e)
         {
             // Left is read before right, so Entities[0] is left and Entities[1] is right.
-            // ClearSetups has already emptied the scene and added no stock. A failed read returns
-            // false silently, and the indexing below then throws.
-            ReadStlFile(Path.Combine(projectRoot, "Left_ToProduce.stl"));
-            ReadStlFile(Path.Combine(projectRoot, "Right_ToProduce.stl"));
+            // ClearSetups has already emptied the scene and added no stock. A failed read shows
+            // its error and leaves the scene as it is.
+            if (!ReadStlFile(Path.Combine(projectRoot, "Left_ToProduce.stl"))
+                || !ReadStlFile(Path.Combine(projectRoot, "Right_ToProduce.stl")))
+                return;
 
             this.manufacture.CreateControl();
             var originalEnt = this.manufacture.Entities[0];
@@ -150,8 +156,9 @@ namespace CallaTia.ExportPart
                 else
                     return false;
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                PodosatLogManager.LogManager.ParseError(ex, "ReadStlFile", true);
                 return false;
             }
         }

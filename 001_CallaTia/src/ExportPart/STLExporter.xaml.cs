@@ -82,9 +82,9 @@ namespace CallaTia.ExportPart {
             string extension = "." + (sender as System.Windows.Controls.Button).Tag.ToString();
 
             System.Windows.Forms.FolderBrowserDialog dialog = new System.Windows.Forms.FolderBrowserDialog();
-            dialog.ShowDialog();
             dialog.RootFolder = Environment.SpecialFolder.Desktop;
             dialog.ShowNewFolderButton = true;
+            dialog.ShowDialog();
 
             // A cancelled dialog leaves SelectedPath empty, and nothing is exported.
             if (string.IsNullOrEmpty(dialog.SelectedPath) == false) {

@@ -12,6 +12,7 @@ using devDept.Eyeshot.Entities;
 using devDept.Eyeshot.Milling;
 using devDept.Eyeshot.Translators;
 using devDept.Geometry;
+using PodosatLogManager;
 
 namespace CallaTia.ExportPart {
     /// <summary>
@@ -60,8 +61,9 @@ namespace CallaTia.ExportPart {
         }
 
         /// <summary>
-        /// Runs on WorkCompleted and writes the first Toolpath entity found. Setting DialogResult
-        /// closes the window, and only works when it was opened with ShowDialog.
+        /// Runs on WorkCompleted and writes the first Toolpath entity found; without one, it says
+        /// so and writes nothing. Setting DialogResult closes the window, and only works when it
+        /// was opened with ShowDialog.
         /// </summary>
         private void CheckResult() {
             Toolpath toolPath = null;
@@ -72,8 +74,11 @@ namespace CallaTia.ExportPart {
                 }
             }
 
-            WriteTofile(toolPath);
-           DialogResult = true;
+            if (toolPath == null)
+                MessageBox.Show("Aucun parcours d'outil n'a été calculé pour le bloc " + FrameNumber + ".");
+            else
+                WriteTofile(toolPath);
+           DialogResult = toolPath != null;
         }
 
         private void WriteTofile(Toolpath toolPath) {
@@ -101,8 +106,8 @@ namespace CallaTia.ExportPart {
                 myText.Append("\r\n");
                 // Moves above the first toolpath point before descending, so the first cut starts
                 // at the right place.
-                myText.Append("G01 X" + String.Format("{0:N3}", toolPath.MotionList[0].EndPoint.X).Replace(",", ".") +
-                              " Y" + String.Format("{0:N3}", toolPath.MotionList[0].EndPoint.Y).Replace(",", "."));
+                myText.Append("G01 X" + String.Format("{0:F3}", toolPath.MotionList[0].EndPoint.X).Replace(",", ".") +
+                              " Y" + String.Format("{0:F3}", toolPath.MotionList[0].EndPoint.Y).Replace(",", "."));
                 myText.Append("\r\n");
                 myText.Append("F900");
                 myText.Append("\r\n");
@@ -135,9 +140,9 @@ namespace CallaTia.ExportPart {
             // Replace turns every comma into a dot, so a comma-decimal culture still writes a dot
             // decimal point.
             foreach (var vec in toolPath.MotionList) {
-                myText.Append("\r\nX" + String.Format("{0:N3}", vec.EndPoint.X).Replace(",", ".") +
-                              "Y" + String.Format("{0:N3}", vec.EndPoint.Y).Replace(",", ".") +
-                              "Z" + String.Format("{0:N3}", vec.EndPoint.Z).Replace(",", "."));
+                myText.Append("\r\nX" + String.Format("{0:F3}", vec.EndPoint.X).Replace(",", ".") +
+                              "Y" + String.Format("{0:F3}", vec.EndPoint.Y).Replace(",", ".") +
+                              "Z" + String.Format("{0:F3}", vec.EndPoint.Z).Replace(",", "."));
             }
             if (millingType.ToLower() == "iso")
             {
@@ -177,8 +182,12 @@ namespace CallaTia.ExportPart {
         private void Window_Loaded(object sender, RoutedEventArgs e) {
             manufacture1.CreateControl();
 
-            // Must run before the Stock below, which is built from the entities loaded here.
-            ReadScannedFile(StlPath);
+            // Must run before the Stock below, which is built from the entities loaded here. A
+            // failed read closes the window.
+            if (!ReadScannedFile(StlPath)) {
+                DialogResult = false;
+                return;
+            }
 
             Plane workPlane = new Plane(new Point3D(0, 0, 0), Vector3D.AxisX, Vector3D.AxisY);
             MySetup mySetup = new MySetup("Top", linearUnitsType.Millimeters, workPlane,
@@ -210,8 +219,8 @@ namespace CallaTia.ExportPart {
         #region STL file operations
 
         /// <summary>
-        /// Returns false on any read error. The scanned model becomes entity 0 and is shown light
-        /// gray.
+        /// Shows any read error and returns false. The scanned model becomes entity 0 and is
+        /// shown light gray.
         /// </summary>
         private bool ReadScannedFile(string fileName) {
             ReadFileAsync reader;
@@ -233,6 +242,7 @@ namespace CallaTia.ExportPart {
                 }
                 return false;
             } catch (Exception ex) {
+                LogManager.ParseError(ex, "ReadScannedFile", true);
                 return false;
             }
         }

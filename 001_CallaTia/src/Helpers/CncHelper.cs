@@ -50,10 +50,10 @@ namespace CallaTia.Helpers
                 sbOutputFile.Append("\r\n");
                 sbOutputFile.Append("G01 Z55.00");
                 sbOutputFile.Append("\r\n");
-                // N3 follows the current culture, so a comma decimal is turned into a dot for the
-                // machine. For example, 12.5 under a French culture gives "12,500", which becomes
-                // "12.500".
-                sbOutputFile.Append("G01 X" + string.Format("{0:N3}", ((Point2D)toolPath.MotionList[0].EndPoint).X).Replace(",", ".") + " Y" + string.Format("{0:N3}", ((Point2D)toolPath.MotionList[0].EndPoint).Y).Replace(",", "."));
+                // F3 follows the current culture, so a comma decimal is turned into a dot for the
+                // machine. For example, 1020.5 under a French culture gives "1020,500", which
+                // becomes "1020.500" (F3 writes no group separator).
+                sbOutputFile.Append("G01 X" + string.Format("{0:F3}", ((Point2D)toolPath.MotionList[0].EndPoint).X).Replace(",", ".") + " Y" + string.Format("{0:F3}", ((Point2D)toolPath.MotionList[0].EndPoint).Y).Replace(",", "."));
                 sbOutputFile.Append("\r\n");
                 sbOutputFile.Append("F900");
                 sbOutputFile.Append("\r\n");
@@ -86,7 +86,7 @@ namespace CallaTia.Helpers
             //main body
             foreach (Toolpath.Motion motion in toolPath.MotionList)
             {
-                sbOutputFile.Append("\r\nX" + string.Format("{0:N3}", ((Point2D)motion.EndPoint).X).Replace(",", ".") + "Y" + string.Format("{0:N3}", ((Point2D)motion.EndPoint).Y).Replace(",", ".") + "Z" + string.Format("{0:N3}", motion.EndPoint.Z).Replace(",", "."));
+                sbOutputFile.Append("\r\nX" + string.Format("{0:F3}", ((Point2D)motion.EndPoint).X).Replace(",", ".") + "Y" + string.Format("{0:F3}", ((Point2D)motion.EndPoint).Y).Replace(",", ".") + "Z" + string.Format("{0:F3}", motion.EndPoint.Z).Replace(",", "."));
             }
             //final lines
             if (mmType == MillingMachineType.Vulcan)
