@@ -83,6 +83,7 @@ namespace LanbeTo.ClientPart
                 brdLeft.Visibility = System.Windows.Visibility.Collapsed;
                 brdContent.HorizontalAlignment = HorizontalAlignment.Center;
                 brdContent.Margin = new Thickness(0, 0, 100, 0);
+                selectedLightReports.Clear();
                 if (PrintingCode == "all-protocoled")
                 {
                     selectedLightReports.Add("aofas-for-hallux");
@@ -484,7 +485,7 @@ namespace LanbeTo.ClientPart
 
 
 
-                    if (row.Row_ColumnCount == 2)
+                    if (row.Row_ColumnCount > 1)
                     {
                         if (rowContents.Count > 1 && !string.IsNullOrEmpty(rowContents[1].Cont_Content))
                         {
@@ -511,7 +512,7 @@ namespace LanbeTo.ClientPart
                     }
 
 
-                    if (row.ZalsatiaRowContent.Count == 3)
+                    if (row.Row_ColumnCount == 3)
                     {
                         if (rowContents.Count > 2 && !string.IsNullOrEmpty(rowContents[2].Cont_Content))
                         {
@@ -719,7 +720,9 @@ namespace LanbeTo.ClientPart
         {
             PrintSettings settings = new PrintSettings()
             {
-                DocumentName = PodosatControls.Tools.CurrentPatient.FullName + "-" + string.Format(PodosatControls.Tools.DateTimeFormat, PodosatControls.Tools.CurrentAppointment.Appo_StartDate),
+                DocumentName = PodosatControls.Tools.CurrentPatient != null && PodosatControls.Tools.CurrentAppointment != null
+                    ? PodosatControls.Tools.CurrentPatient.FullName + "-" + string.Format(PodosatControls.Tools.DateTimeFormat, PodosatControls.Tools.CurrentAppointment.Appo_StartDate)
+                    : string.Empty,
                 PrintMode = PrintMode.Native,
                 PrintScaling = PrintScaling.None,
                 UseDefaultPrinter = false,
@@ -757,7 +760,7 @@ namespace LanbeTo.ClientPart
 
             if (result.GetValueOrDefault())
             {
-                if (Path.GetExtension(dialog.FileName) == ".pdf")
+                if (Path.GetExtension(dialog.FileName).ToLower() == ".pdf")
                 {
                     PdfFormatProvider provider = new PdfFormatProvider();
 
