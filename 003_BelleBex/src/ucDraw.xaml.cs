@@ -363,8 +363,8 @@ namespace BelleBex
 				// ratio. For example, 960 px at 96 dpi gives 10, times 2.52 is 25.2, and over
 				// EtalH 0.05 gives 504. An EtalH of 0 gives infinity, which Height rejects; the
 				// catch then logs the error and no overlay is added.
-				double height = ((double)bmp.PixelHeight / bmp.DpiX)* 2.52 / drawingCanvas.EtalH;
-				double width = ((double)bmp.PixelWidth / bmp.DpiY) * 2.65 / drawingCanvas.EtalL;
+				double height = ((double)bmp.PixelHeight / bmp.DpiY)* 2.52 / drawingCanvas.EtalH;
+				double width = ((double)bmp.PixelWidth / bmp.DpiX) * 2.65 / drawingCanvas.EtalL;
 				gr.Height = height;
 				gr.Width = width;
 				gr.Tag = "notselectedgrid";
@@ -1013,7 +1013,7 @@ namespace BelleBex
 								{
 									((sender as Border).Parent as Grid).Width = (GridStartWidth + BorderStartPoint.X) - e.GetPosition(gridContainer).X;
 									((sender as Border).Parent as Grid).Height = ((sender as Border).Parent as Grid).Width / ImageRatio;
-									((sender as Border).Parent as Grid).Margin = new Thickness((GridStartMargin.Left + (e.GetPosition(gridContainer).X - BorderStartPoint.X)), GridStartMargin.Top + (e.GetPosition(gridContainer).X - BorderStartPoint.X), 0, 0);
+									((sender as Border).Parent as Grid).Margin = new Thickness((GridStartMargin.Left + (e.GetPosition(gridContainer).X - BorderStartPoint.X)), GridStartMargin.Top + ((e.GetPosition(gridContainer).X - BorderStartPoint.X) / ImageRatio), 0, 0);
 								}
 								else
 								{
@@ -1040,7 +1040,7 @@ namespace BelleBex
 								{
 									((sender as Border).Parent as Grid).Width = (GridStartWidth + (e.GetPosition(gridContainer).X - BorderStartPoint.X));
 									((sender as Border).Parent as Grid).Height = ((sender as Border).Parent as Grid).Width / ImageRatio;
-									((sender as Border).Parent as Grid).Margin = new Thickness(GridStartMargin.Left, GridStartMargin.Top - (e.GetPosition(gridContainer).X - BorderStartPoint.X), 0, 0);
+									((sender as Border).Parent as Grid).Margin = new Thickness(GridStartMargin.Left, GridStartMargin.Top - ((e.GetPosition(gridContainer).X - BorderStartPoint.X) / ImageRatio), 0, 0);
 								}
 								else
 								{
@@ -1479,9 +1479,9 @@ namespace BelleBex
 		}
 
 		/// <summary>
-		/// Each wheel notch changes the zoom by 0.1 regardless of the delta's size. There is no
-		/// bound, so ten notches down from 1 bring the scale to about zero. Raising PropertyChanged
-		/// shows the reset button.
+		/// Each wheel notch changes the zoom by 0.1 regardless of the delta's size. Zooming out
+		/// stops at about 0.1, so the drawing never vanishes or turns over. Raising
+		/// PropertyChanged shows the reset button.
 		/// </summary>
 		private void drawingCanvas_MouseWheel(object sender, MouseWheelEventArgs e)
 		{
@@ -1490,7 +1490,7 @@ namespace BelleBex
 				this.wbTransform.ScaleX += 0.1;
 				this.wbTransform.ScaleY += 0.1;
 			}
-			else
+			else if (this.wbTransform.ScaleX > 0.15)
 			{
 				this.wbTransform.ScaleX -= 0.1;
 				this.wbTransform.ScaleY -= 0.1;
@@ -1586,6 +1586,7 @@ namespace BelleBex
 						bitmap = new System.Drawing.Bitmap(fs);
 					}
 					var bitmapImg = Bitmap2BitmapImage(bitmap);
+					bitmap.Dispose();
 					ImageSource img = bitmapImg;
 					imageBackground.Source = img;
 					#region Calcul du ratio
@@ -1594,6 +1595,7 @@ namespace BelleBex
 					{
 						im = new System.Drawing.Bitmap(fs);
 					}
+					im.Dispose();
 					// Keeps the image's aspect ratio at the fixed grid height. An image of
 					// 1400x1050 with height 525 gives width 700.
 					gridContainer.Width = (gridContainer.Height) * (img.Width / img.Height);
@@ -1629,6 +1631,12 @@ namespace BelleBex
 					Etalonnage.ratioL = WidthCm / this.gridContainer.Width;//régles existantes
 					Etalonnage.ratioH = HeigthCm / this.gridContainer.Height;//ratio vertical img en CM
 					Etalonnage.ratioL = WidthCm / this.gridContainer.Width;//ratio horizontal img en CM
+					// Un étalonnage enregistré (X vertical, Y horizontal) remplace les ratios calculés.
+					if (File.Exists(defaultEtalonage))
+					{
+						Etalonnage.ratioH = valEtal.X;
+						Etalonnage.ratioL = valEtal.Y;
+					}
 					// Shown rounded to four places. A source 1852 wide gives WidthCm 32.2, and on
 					// a 700-wide grid the ratio is 0.046.
 					this.echLtb.Text = Math.Round(Etalonnage.ratioL, 4).ToString();
@@ -1726,12 +1734,12 @@ namespace BelleBex
 		}
 
 		/// <summary>
-		/// Runs once, because the timer is stopped after the first reload.
+		/// Runs once per timer, because the timer that ticked is stopped after the first reload.
 		/// </summary>
 		private void tmr_Tick(object sender, EventArgs e)
 		{
 			mruManager_FileSelected(this, new MruFileOpenEventArgs(XPath));
-			tmr.Stop();
+			((DispatcherTimer)sender).Stop();
 
 		}
 
@@ -2460,7 +2468,6 @@ namespace BelleBex
 				// Example: a source 1076 pixels wide gives div 2. This multiplies the background's
 				// scale for plateforme files only.
 				double div = imageBackground.Source.Width / 538.0;
-				double tmpE = drawingCanvas.ActualScale;
 				step = 14;
 				gridContainer.LayoutTransform = new ScaleTransform(scPodoX, scPodoY);
 				step = 15;
@@ -2502,9 +2509,9 @@ namespace BelleBex
 				step = 21;
 				drawingCanvas.LayoutTransform = new ScaleTransform(1, 1);
 				step = 22;
-				gridContainer.RenderTransform = new ScaleTransform(1, 1);
+				gridContainer.LayoutTransform = new ScaleTransform(1, 1);
 				step = 23;
-				imageBackground.LayoutTransform = new ScaleTransform(tmpE, tmpE);
+				imageBackground.LayoutTransform = new ScaleTransform(1, 1);
 				step = 24;
 				gridContainer.Width = oldWidth;
 				gridContainer.Height = oldHeight;

@@ -144,11 +144,12 @@ namespace BelleBex.CustomClasses
                                 (m as MenuItem).Header = TranslateFromName((m as MenuItem).Name, CurrentLanguage, (m as MenuItem).Header.ToString(), LG);
                             // --------------------- Sub Menu ----------------------
 
-                            foreach (var mi in (m as MenuItem).Items)
-                            { //Sub Menu
-                                if (mi is MenuItem && (mi as MenuItem).Header != null && !string.IsNullOrEmpty((mi as MenuItem).Name))
-                                    (mi as MenuItem).Header = TranslateFromName((mi as MenuItem).Name, CurrentLanguage, (mi as MenuItem).Header.ToString(), LG);
-                            }
+                            if (m is MenuItem)
+                                foreach (var mi in (m as MenuItem).Items)
+                                { //Sub Menu
+                                    if (mi is MenuItem && (mi as MenuItem).Header != null && !string.IsNullOrEmpty((mi as MenuItem).Name))
+                                        (mi as MenuItem).Header = TranslateFromName((mi as MenuItem).Name, CurrentLanguage, (mi as MenuItem).Header.ToString(), LG);
+                                }
                         }
                     }
                     // --------------------- ToolBar ----------------------
@@ -520,9 +521,9 @@ namespace BelleBex.CustomClasses
                 {
                     FixedDocumentSequence sequence = xps.GetFixedDocumentSequence();
                     string xaml = PREVIEW_XAML;
-                    // Apostrophes are escaped because the Title attribute is delimited by single
-                    // quotes.
-                    xaml = xaml.Replace("@@TITLE", title.Replace("'", "&apos;"));
+                    // The title is escaped for XML (apostrophes too, since the Title attribute is
+                    // delimited by single quotes).
+                    xaml = xaml.Replace("@@TITLE", System.Security.SecurityElement.Escape(title));
                     using (XmlTextReader reader = new XmlTextReader(new StringReader(xaml)))
                     {
                         Window window = XamlReader.Load(reader) as Window;
@@ -567,9 +568,9 @@ namespace BelleBex.CustomClasses
                 var width = (SourceGrid as Grid).RenderSize.Width;
                 var hCpt = size.Height;
                 var wCpt = size.Width;
-                // Both bitmap sides are divided by scale, not scaleh; for example size 1000x800
-                // with scale 2 gives a 500x400 bitmap, and the (int) casts truncate any fraction.
-                RenderTargetBitmap RenderBitmap = new RenderTargetBitmap((int)(wCpt/scale), (int)(hCpt/scale), 96, 96, PixelFormats.Default);
+                // The width is divided by scale and the height by scaleh; for example size 1000x800
+                // with scales 2 gives a 500x400 bitmap, and the (int) casts truncate any fraction.
+                RenderTargetBitmap RenderBitmap = new RenderTargetBitmap((int)(wCpt/scale), (int)(hCpt/scaleh), 96, 96, PixelFormats.Default);
                 VisualBrush sourceBrush = new VisualBrush(SourceGrid);
 
                 var r = new Rect(size);
@@ -596,6 +597,7 @@ namespace BelleBex.CustomClasses
                     // BitmapImage may still read from it after EndInit.
                     MemoryStream newStream = new MemoryStream();
                     oldBitmap.Save(newStream, ImageFormat.Jpeg);
+                    oldBitmap.Dispose();
                     newStream.Position = 0;
                     var bitmap = new BitmapImage();
                     bitmap.BeginInit();
@@ -658,6 +660,7 @@ namespace BelleBex.CustomClasses
 
                     MemoryStream newStream = new MemoryStream();
                     oldBitmap.Save(newStream, ImageFormat.Jpeg);
+                    oldBitmap.Dispose();
                     newStream.Position = 0;
                     var bitmap = new BitmapImage();
                     bitmap.BeginInit();
@@ -709,11 +712,10 @@ namespace BelleBex.CustomClasses
             jpgEncoder.QualityLevel = 100;
             jpgEncoder.Frames.Add(BitmapFrame.Create(renderTarget));
 
-            using (var stream = new MemoryStream())
-            {
-                jpgEncoder.Save(stream);
-                return stream;
-            }
+            var stream = new MemoryStream();
+            jpgEncoder.Save(stream);
+            stream.Position = 0;
+            return stream;
         }
     }
 }
