@@ -564,7 +564,9 @@ namespace NorbeTro
             txtLifeEnvironment.Text = CurrentPatient.Pati_LifeLine;
             List<Pathology> pathologies = PodosatDataProvider.GetPathologiesOfPatient(CurrentPatient.Pati_ID);
             // Each stored pathology is inserted at position 0, so they appear in reverse order of
-            // the list. With none, one empty row is shown.
+            // the list. With none, one empty row is shown. Rows of an earlier load go first.
+            foreach (PathologieCombobox old in wpPathologies.Children.OfType<PathologieCombobox>().ToList())
+                wpPathologies.Children.Remove(old);
             if (pathologies.Count > 0)
             {
                 foreach (Pathology mp in pathologies)
@@ -587,6 +589,8 @@ namespace NorbeTro
             List<MedicalTeamVM> medTeam =
                 PodosatDataProvider.GetMedicalTeamOfPatient(CurrentPatient.Pati_ID,
                     Tools.CurrentPrat.Prac_Language);
+            foreach (AddPrescriber old in spMedicalMember.Children.OfType<AddPrescriber>().ToList())
+                spMedicalMember.Children.Remove(old);
             foreach (MedicalTeamVM mt in medTeam)
             {
                 spMedicalMember.Children.Add(new AddPrescriber(mt.PrescriptorID, mt.TypeCode, mt.MainDoctor));
@@ -618,6 +622,7 @@ namespace NorbeTro
                     nuShoeSize.Value = Convert.ToDouble(Tools.CurrentPatient.ShoeSize);
                 }
             }
+            spAssociatedTemplates.Children.Clear();
             foreach (Patient_Template pat in assTem.Where(ro => ro.Pate_Default != true))
             {
                 // Extra insole rows are rebuilt from the non-default entries, each with its own
@@ -661,10 +666,11 @@ namespace NorbeTro
         {
             if (on)
             {
-                // Showing the remark reloads it from the database for Tools.CurrentPatient. Hiding
-                // it empties the box, and saving while hidden stores an empty remark.
-                Patient curr = PodosatDataProvider.GetPatientByID(Tools.CurrentPatient.Pati_ID);
-                txtRemark.Text = curr.Pati_Remark;
+                // Showing the remark reloads it from the database for the edited patient (a new
+                // patient has none yet). Hiding it empties the box, and saving while hidden stores
+                // an empty remark.
+                Patient curr = CurrentPatient?.Pati_ID == null ? null : PodosatDataProvider.GetPatientByID(CurrentPatient.Pati_ID);
+                txtRemark.Text = curr?.Pati_Remark;
                 txtRemark.IsEnabled = true;
             }
             else
@@ -1014,7 +1020,7 @@ namespace NorbeTro
         private void ManageSubEntities()
         {
             // The pathologies, reminders, prescribers and insoles are saved in that order. An
-            // exception stops the remaining steps, but it is only logged, and the patient record
+            // exception stops the remaining steps and is logged and shown; the patient record
             // itself has already been saved.
             try
             {
@@ -1093,7 +1099,7 @@ namespace NorbeTro
                     Patient_Template other = new Patient_Template();
                     other.Pate_PatientID = CurrentPatient.Pati_ID;
                     other.Pate_ShoeSize = Convert.ToByte(p.ShoeNumber);
-                    other.Pate_TemplateID = p.TemplateCode.ToString();
+                    other.Pate_TemplateID = p.TemplateCode;
                     assTem.Add(other);
                 }
 
@@ -1102,7 +1108,7 @@ namespace NorbeTro
             }
             catch (Exception ex)
             {
-                LogManager.ParseError(ex, "ManageSubEntities", false);
+                LogManager.ParseError(ex, "ManageSubEntities", true);
             }
         }
 

@@ -45,6 +45,8 @@ namespace NorbeTro.PatientTab
             MultiLanguageHelper.FillCombobox(cmbSport2, "Pati_Sport", "", true, false);
             ucPatientReminders ucReminders = new ucPatientReminders(Tools.CurrentPatient.Pati_ID);
             ucReminders.LockedBy = lockedBy;
+            foreach (ucPatientReminders old in grdReminder.Children.OfType<ucPatientReminders>().ToList())
+                grdReminder.Children.Remove(old);
             grdReminder.Children.Add(ucReminders);
             txtRemark.Text = CurrentPatient.Pati_Remark;
             txtRemark.TextChanged += new TextChangedEventHandler(TxtRemark_TextChanged);
@@ -61,7 +63,9 @@ namespace NorbeTro.PatientTab
             }
             else
                 nuShoeSize.Value = (double)Tools.CurrentPatient.ShoeSize;
-            // Each non-default row becomes its own editable row under the main one.
+            // Each non-default row becomes its own editable row under the main one, in place of
+            // the rows of an earlier load.
+            spAssociatedTemplates.Children.Clear();
             foreach (Patient_Template pt in listTemplates.Where(ro => ro.Pate_Default != true))
             {
                 ucAssociatedTemplates uct = new ucAssociatedTemplates(pt.Pate_TemplateID, pt.Pate_ShoeSize == null ? (double?)null : (double?)pt.Pate_ShoeSize);
@@ -160,6 +164,9 @@ namespace NorbeTro.PatientTab
             cmbSport2.IsEnabled = false;
             cmbPatientStatus.IsEnabled = false;
             cmbPatientStatus.IsEditable = true;
+            cmbReason.IsEnabled = false;
+            cmbAssociatedTemplate.IsEnabled = false;
+            spAssociatedTemplates.IsEnabled = false;
             txtRemark.IsReadOnly = true;
             
         }
@@ -408,8 +415,8 @@ namespace NorbeTro.PatientTab
                     CurrentPatient.Pati_Weight = null;
 
                 // The index is only computed when both values are present and positive, which
-                // keeps a zero height out of the divisor. Otherwise only the height and weight
-                // assigned above are saved.
+                // keeps a zero height out of the divisor. The height and weight assigned above
+                // are saved in both cases.
                 if (nuHeight1 != null && nuWeight1 != null
                     && nuHeight1.Value.HasValue && nuWeight1.Value.HasValue && nuWeight1.Value > 0 && nuHeight1.Value > 0)
                 {
@@ -417,17 +424,17 @@ namespace NorbeTro.PatientTab
                     // 70 kg at 175 cm gives 70 / 1.75² ≈ 22.857, shown as "22.9" with the current
                     // culture's decimal separator.
                     double IMC = nuWeight1.Value.Value / Math.Pow((double)nuHeight1.Value.Value / 100, 2);
-                    // Setting the text raises txtIMC_TextChanged, which saves the patient. This
-                    // branch therefore saves without an explicit call, unlike the else branch.
+                    // Setting the text raises txtIMC_TextChanged, which stores it as the patient's
+                    // index and saves, unless the shown index is the same.
                     txtIMC.Text = string.Format("{0:N1}", IMC);
                 }
-                else
-                    PodosatDataProvider.SavePatient(CurrentPatient, Tools.CurrentLanguage);
+                PodosatDataProvider.SavePatient(CurrentPatient, Tools.CurrentLanguage);
             }
         }
 
         void txtIMC_TextChanged(object sender, TextChangedEventArgs e)
         {
+            CurrentPatient.Pati_IMC = txtIMC.Text;
             PodosatDataProvider.SavePatient(CurrentPatient, Tools.CurrentLanguage);
             UpdateIMCColor();
         }
@@ -442,7 +449,8 @@ namespace NorbeTro.PatientTab
         }
 
         /// <summary>
-        /// A shoe size change saves the patient's foot size but not the template list.
+        /// A shoe size change saves the patient's foot size and the template list, whose default
+        /// row carries it.
         /// </summary>
         private void nuShoeSize_ValueChanged()
         {
@@ -453,6 +461,7 @@ namespace NorbeTro.PatientTab
                 else
                     CurrentPatient.Pati_FootSize = null;
                 PodosatDataProvider.SavePatient(CurrentPatient, Tools.CurrentLanguage);
+                SaveTemplates();
             }
         }
 
@@ -486,7 +495,7 @@ namespace NorbeTro.PatientTab
                 Patient_Template t = new Patient_Template();
                 t.Pate_PatientID = CurrentPatient.Pati_ID;
                 t.Pate_ShoeSize = Convert.ToByte(uc.ShoeNumber);
-                t.Pate_TemplateID = uc.TemplateCode.ToString();
+                t.Pate_TemplateID = uc.TemplateCode;
                 templates.Add(t);
             }
             // The full list is rebuilt from the current screen state and passed as a whole on
