@@ -41,9 +41,9 @@ namespace ValteTo
 
             // Newest first. Each presenter is appended after the two header text blocks already in
             // spHistory, so the headers stay at the top of the list.
-            foreach (AppointmentVM ro in appointments.OrderByDescending(a => a.Appo_StartDate))
+            foreach (AppointmentVM appointment in appointments.OrderByDescending(a => a.Appo_StartDate))
             {
-                HistoryPresenter hp = new HistoryPresenter(ro);
+                HistoryPresenter hp = new HistoryPresenter(appointment);
                 hp.Click += Hp_Click;
                 spHistory.Children.Add(hp);
             }
