@@ -1,5 +1,5 @@
 -- Firebird schema of BelleBex's database: the exam and global parameters that UserMethods reads and writes, and the
--- caption table (LANGUE) that DataBasebWorker reads. Run with isql-fb -ch UTF8 on an empty database (see .ci/run).
+-- caption table (LANGUE) that DataBaseWorker reads. Run with isql-fb -ch UTF8 on an empty database (see .ci/run).
 
 CREATE TABLE EXAMPARAMETERS
 (

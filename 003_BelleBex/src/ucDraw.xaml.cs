@@ -68,7 +68,7 @@ namespace BelleBex
 		public int RdvID;
 		public int ExamID;
 		public string PatientInfos;
-		private DataBasebWorker dbWorker;
+		private DataBaseWorker dbWorker;
 		private EX_RATIOS CurrentRatio;
 		Cursor RotatorCursor = new Cursor(new MemoryStream(DalriNia.MyRessources.rotate));
 		private bool ShowAllFootPrints = true;

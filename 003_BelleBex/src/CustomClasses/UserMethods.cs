@@ -101,7 +101,7 @@ namespace BelleBex.CustomClasses
             // Permet de modifier automatiquement la langue en fonction du controle, de l'id, de la langue utilise lors du clic bouton et de rcuprer les informations dans la table langue.
             try
             {
-                DataBasebWorker dbw = new DataBasebWorker(ConnectionString);
+                DataBaseWorker dbw = new DataBaseWorker(ConnectionString);
                 List<CustomCaptions> LG = dbw.CustomCaptionsList();
                 // With no captions in the table, the page and its nested grids keep their
                 // design-time text.
@@ -237,7 +237,7 @@ namespace BelleBex.CustomClasses
         /// </summary>
         internal static string FindTranslation(string Code, string OldValue, string ConnectionString, string CurrentLanguage)
         {
-            DataBasebWorker dbw = new DataBasebWorker(ConnectionString);
+            DataBaseWorker dbw = new DataBaseWorker(ConnectionString);
             List<CustomCaptions> LG = dbw.CustomCaptionsList();
             foreach (CustomCaptions Cap in LG)
             {

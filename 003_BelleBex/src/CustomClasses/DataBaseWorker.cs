@@ -5,11 +5,11 @@ using System.Collections.Generic;
 namespace BelleBex.CustomClasses
 {
     //Lecture de la table langue (libellés des contrôles) dans la base Firebird
-    public class DataBasebWorker
+    public class DataBaseWorker
     {
         private readonly string ConnectionString;
 
-        public DataBasebWorker(string connectionString)
+        public DataBaseWorker(string connectionString)
         {
             ConnectionString = connectionString;
         }
