@@ -62,7 +62,7 @@ namespace BelleBex
 		/// size, so ResetTransform restores that size instead.
 		/// </summary>
 		public Point InitialPoint = new Point(700, 525);
-		private double HeigthCm = 0;
+		private double HeightCm = 0;
 		private double WidthCm = 0;
 		private DispatcherTimer tmr;
 		public int RdvID;
@@ -1610,26 +1610,26 @@ namespace BelleBex
 							double relheight = ((double)imageBackground.Source.Height) / 80 * 2.64;
 							double relWidth = ((double)imageBackground.Source.Width) / 80 * 2.56;
 							WidthCm = relWidth * imageBackground.Source.Width / 1900;
-							HeigthCm = relheight * imageBackground.Source.Height / 1900;
+							HeightCm = relheight * imageBackground.Source.Height / 1900;
 						}
 						else
 						{
 							double relheight = (double)imageBackground.Source.Height / 34.8 * 2.585;
 							double relWidth = (double)imageBackground.Source.Width / 34.8 * 2.57;
 							WidthCm = relWidth * imageBackground.Source.Width / 548;
-							HeigthCm = relheight * imageBackground.Source.Height / 548;
+							HeightCm = relheight * imageBackground.Source.Height / 548;
 						}
 					}
 					else
 					{
 						//avec OOXML WORD
 						WidthCm = GetDocumentWidth() * imageBackground.Source.Width / 1852;
-						HeigthCm = 43.1 * imageBackground.Source.Height / 2550;
+						HeightCm = 43.1 * imageBackground.Source.Height / 2550;
 
 					}
-					Etalonnage.ratioH = HeigthCm / this.gridContainer.Height;//régles existantes
+					Etalonnage.ratioH = HeightCm / this.gridContainer.Height;//régles existantes
 					Etalonnage.ratioL = WidthCm / this.gridContainer.Width;//régles existantes
-					Etalonnage.ratioH = HeigthCm / this.gridContainer.Height;//ratio vertical img en CM
+					Etalonnage.ratioH = HeightCm / this.gridContainer.Height;//ratio vertical img en CM
 					Etalonnage.ratioL = WidthCm / this.gridContainer.Width;//ratio horizontal img en CM
 					// Un étalonnage enregistré (X vertical, Y horizontal) remplace les ratios calculés.
 					if (File.Exists(defaultEtalonage))
