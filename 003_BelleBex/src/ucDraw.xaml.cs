@@ -419,11 +419,11 @@ namespace BelleBex
 			}
 		}
 
-		private string TranslateMenu(int headerstring)
+		private string TranslateMenu(int headerIndex)
 		{
 			string msgStaticLang = "";
 
-			if (headerstring == 1)
+			if (headerIndex == 1)
 			{
 				if (CurrentLanguage == "en-GB")
 					msgStaticLang = "Delete image";
@@ -435,7 +435,7 @@ namespace BelleBex
 				else
 					msgStaticLang = "Supprimer image";
 			}
-			else if (headerstring == 2)
+			else if (headerIndex == 2)
 			{
 				if (CurrentLanguage == "en-GB")
 					msgStaticLang = "Delete all images";
@@ -448,7 +448,7 @@ namespace BelleBex
 					msgStaticLang = "Supprimer toutes les images";
 			}
 
-			else if (headerstring == 3)
+			else if (headerIndex == 3)
 			{
 				if (CurrentLanguage == "en-GB")
 					msgStaticLang = "Send to back";
@@ -461,7 +461,7 @@ namespace BelleBex
 					msgStaticLang = "Envoyer à l'arrière";
 			}
 
-			else if (headerstring == 4)
+			else if (headerIndex == 4)
 			{
 				if (CurrentLanguage == "en-GB")
 					msgStaticLang = "Bring to front";
