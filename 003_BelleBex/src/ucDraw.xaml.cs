@@ -1607,15 +1607,15 @@ namespace BelleBex
 						// anywhere in the full path.
 						if (imgSource.Contains("reel"))
 						{
-							double relheight = ((double)imageBackground.Source.Height) / 80 * 2.64;
-							double relWidth = ((double)imageBackground.Source.Width) / 80 * 2.56;
+							double relheight = imageBackground.Source.Height / 80 * 2.64;
+							double relWidth = imageBackground.Source.Width / 80 * 2.56;
 							WidthCm = relWidth * imageBackground.Source.Width / 1900;
 							HeightCm = relheight * imageBackground.Source.Height / 1900;
 						}
 						else
 						{
-							double relheight = (double)imageBackground.Source.Height / 34.8 * 2.585;
-							double relWidth = (double)imageBackground.Source.Width / 34.8 * 2.57;
+							double relheight = imageBackground.Source.Height / 34.8 * 2.585;
+							double relWidth = imageBackground.Source.Width / 34.8 * 2.57;
 							WidthCm = relWidth * imageBackground.Source.Width / 548;
 							HeightCm = relheight * imageBackground.Source.Height / 548;
 						}
@@ -2441,7 +2441,7 @@ namespace BelleBex
 				// No layout pass has run since the Width change above, so ActualWidth still holds
 				// the on-screen width. For example, a 1400-pixel source shown in a 700-wide grid
 				// gives ScaleVisio 2.
-				ScaleVisio = (double)imageBackground.Source.Width / gridContainer.ActualWidth;
+				ScaleVisio = imageBackground.Source.Width / gridContainer.ActualWidth;
 				double scPodoX = 0.661, scPodoY = 0.640;//coef appliquer a tous les exams afin de les mettre a la meme echelle 
 				if (XPath.Contains("fromplateforme"))
 				{
@@ -2505,7 +2505,7 @@ namespace BelleBex
 				RefreshFrame();
 
 				step = 20;
-				dlg.PrintVisual(gridContainer as Visual, PatientInfos);
+				dlg.PrintVisual(gridContainer, PatientInfos);
 				step = 21;
 				drawingCanvas.LayoutTransform = new ScaleTransform(1, 1);
 				step = 22;
