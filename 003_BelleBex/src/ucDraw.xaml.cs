@@ -357,8 +357,6 @@ namespace BelleBex
 
 				gr.HorizontalAlignment = System.Windows.HorizontalAlignment.Left;
 				gr.VerticalAlignment = System.Windows.VerticalAlignment.Top;
-				double relLargeur = this.viewBoxContainer.ActualWidth / this.gridContainer.ActualWidth;
-				double relHauteur = this.viewBoxContainer.ActualHeight / this.gridContainer.ActualHeight;
 				// Size is pixels divided by dpi, times a constant, divided by the calibration
 				// ratio. For example, 960 px at 96 dpi gives 10, times 2.52 is 25.2, and over
 				// EtalH 0.05 gives 504. An EtalH of 0 gives infinity, which Height rejects; the
@@ -891,7 +889,6 @@ namespace BelleBex
 		{
 			Grid grd = ((((sender as Border).Parent as Grid).Parent as Grid));
 			sdDirection = SizeDirection.rotate;
-			Grid grTag = ((sender as Border).Parent as Grid);
 			e.Handled = true;
 			// Overlays rebuilt from XML get only a transform origin and no grid RenderTransform,
 			// so one is created here before rotating.
@@ -1656,8 +1653,7 @@ namespace BelleBex
 
 		private double GetDocumentWidth()
 		{
-			double width = 32.2;
-			return width;
+			return 32.2;
 		}
 		/// <summary>
 		/// Load image destinée pour le drawingcanvas pour afficher le silhouette
@@ -1950,7 +1946,6 @@ namespace BelleBex
 			try
 			{
 				wndColor wndC = new wndColor();
-				var col = SettingsManager.ApplicationSettings.ObjectColor;
 				wndC.cpColor.SelectedColor = SettingsManager.ApplicationSettings.ObjectColor;
 
 				wndC.ShowDialog();
