@@ -2560,7 +2560,7 @@ namespace BelleBex
 		/// "&lt;name&gt;Settings.xml" beside the drawing. The calibration marks are removed, and a
 		/// screenshot is taken if DrawScreen is set.
 		/// </summary>
-		private void Button_Click(object sender, RoutedEventArgs e)
+		private void bt_validratio_Click(object sender, RoutedEventArgs e)
 		{
 			SettingsManager.ApplicationSettings.EtalH1 = Etalonnage.ratioH;
 			this.echHtb.Text = Math.Round(this.drawingCanvas.EtalH, 2).ToString();
