@@ -128,7 +128,7 @@ namespace LanbeTo.ClientPart
             try
             {
                 List<ZalsatiaReportTemplates> lightTemplates = PodosatDataProvider.GetSelectedDefaultTemplates(selectedLightReports);
-                List<ZalsatiaReportTemplates> queueTemplates = PodosatDataProvider.GetSelectedDefaultTemplates(selectedQueueReports.Select(ro => ro.Code + "-compare").Distinct().ToList());
+                List<ZalsatiaReportTemplates> queueTemplates = PodosatDataProvider.GetSelectedDefaultTemplates(selectedQueueReports.Select(queueItem => queueItem.Code + "-compare").Distinct().ToList());
 
                 List<ZalsatiaReportTemplates> customTemplates = PodosatDataProvider.GetSelectedCustomTemplates(selectedCustomReports);
 
@@ -142,7 +142,7 @@ namespace LanbeTo.ClientPart
                 radRichTextBox.InvalidateMeasure();
                 radRichTextBox.Document.MeasureAndArrangeInDefaultSize();
 
-                if (lightTemplates.Any(ro => ro.Temp_HasHeader.GetValueOrDefault()) || queueTemplates.Any(ro => ro.Temp_HasHeader.GetValueOrDefault()))
+                if (lightTemplates.Any(template => template.Temp_HasHeader.GetValueOrDefault()) || queueTemplates.Any(template => template.Temp_HasHeader.GetValueOrDefault()))
                 {
                     AddHeader();
                 }
@@ -151,14 +151,14 @@ namespace LanbeTo.ClientPart
 
                 foreach (var item in selectedLightReports)
                 {
-                    ZalsatiaReportTemplates zalsatiaTemplate = lightTemplates.FirstOrDefault(ro => ro.Temp_ModulCode == item);
+                    ZalsatiaReportTemplates zalsatiaTemplate = lightTemplates.FirstOrDefault(template => template.Temp_ModulCode == item);
 
                     if (zalsatiaTemplate != null)
                     {
                         if (sectionIndex > 0)
                             InsertPageBreak();
 
-                        foreach (var row in zalsatiaTemplate.ZalsatiaTemplateRows.OrderBy(ro => ro.Row_Order))
+                        foreach (var row in zalsatiaTemplate.ZalsatiaTemplateRows.OrderBy(templateRow => templateRow.Row_Order))
                         {
                             radRichTextBox.Document.MeasureAndArrangeInDefaultSize();
                             GenerateHtmlDocumentFromRow(row, string.Empty, string.Empty, WorkshopProjectID);
@@ -169,14 +169,14 @@ namespace LanbeTo.ClientPart
 
                 foreach (var item in selectedCustomReports)
                 {
-                    ZalsatiaReportTemplates zalsatiaTemplate = lightTemplates.FirstOrDefault(ro => ro.Temp_ID == item);
+                    ZalsatiaReportTemplates zalsatiaTemplate = lightTemplates.FirstOrDefault(template => template.Temp_ID == item);
 
                     if (zalsatiaTemplate != null)
                     {
                         if (sectionIndex > 0)
                             InsertPageBreak();
 
-                        foreach (var row in zalsatiaTemplate.ZalsatiaTemplateRows.OrderBy(ro => ro.Row_Order))
+                        foreach (var row in zalsatiaTemplate.ZalsatiaTemplateRows.OrderBy(templateRow => templateRow.Row_Order))
                         {
                             radRichTextBox.Document.MeasureAndArrangeInDefaultSize();
                             GenerateHtmlDocumentFromRow(row, string.Empty, string.Empty, WorkshopProjectID);
@@ -187,16 +187,16 @@ namespace LanbeTo.ClientPart
 
                 foreach (var item in selectedQueueReports)
                 {
-                    foreach (var queue in queueTemplates.Where(ro => ro.Temp_ModulCode == item.Code + "-compare"))
+                    foreach (var queue in queueTemplates.Where(template => template.Temp_ModulCode == item.Code + "-compare"))
                     {
-                        ZalsatiaReportTemplates queueTemplate = queueTemplates.FirstOrDefault(ro => ro.Temp_ModulCode == queue.Temp_ModulCode);
+                        ZalsatiaReportTemplates queueTemplate = queueTemplates.FirstOrDefault(template => template.Temp_ModulCode == queue.Temp_ModulCode);
 
                         if (queueTemplate != null)
                         {
                             if (sectionIndex > 0)
                                 InsertPageBreak();
 
-                            foreach (var row in queueTemplate.ZalsatiaTemplateRows.OrderBy(ro => ro.Row_Order))
+                            foreach (var row in queueTemplate.ZalsatiaTemplateRows.OrderBy(templateRow => templateRow.Row_Order))
                             {
                                 radRichTextBox.Document.MeasureAndArrangeInDefaultSize();
                                 GenerateHtmlDocumentFromRow(row, item.ID1, item.ID2, WorkshopProjectID);
@@ -206,7 +206,7 @@ namespace LanbeTo.ClientPart
                     }
                 }
 
-                if (lightTemplates.Any(ro => ro.Temp_HasFooter.GetValueOrDefault()) || queueTemplates.Any(ro => ro.Temp_HasFooter.GetValueOrDefault()))
+                if (lightTemplates.Any(template => template.Temp_HasFooter.GetValueOrDefault()) || queueTemplates.Any(template => template.Temp_HasFooter.GetValueOrDefault()))
                 {
                     AddFooter();
                 }
@@ -384,7 +384,7 @@ namespace LanbeTo.ClientPart
 
             if (row.ZalsatiaRowContent != null && row.ZalsatiaRowContent.Count > 0)
             {
-                List<ZalsatiaRowContent> rowContents = row.ZalsatiaRowContent.OrderBy(ro => ro.Cont_ColumIndex).ToList();
+                List<ZalsatiaRowContent> rowContents = row.ZalsatiaRowContent.OrderBy(content => content.Cont_ColumIndex).ToList();
                 if (row.Row_ColumnCount == 1)
                 {
                     Paragraph newParagraph = new Paragraph();
