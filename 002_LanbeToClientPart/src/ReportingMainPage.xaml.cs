@@ -253,15 +253,15 @@ namespace LanbeTo.ClientPart
             ZalsatiaReportTemplateStaticContent footerEntireLine = PodosatDataProvider.GetStaticReportContentByType("footer-entire-line", PodosatControls.Tools.CurrentPrat.Prac_ID);
             radRichTextBox.Document.MeasureAndArrangeInDefaultSize();
 
-            Table headerTable = new Table();
-            TableRow tableHeaderRow1 = new TableRow();
+            Table footerTable = new Table();
+            TableRow tableFooterRow1 = new TableRow();
             TableCell PreviewTableCell11Tag = new TableCell();
             TableCell PreviewTableCell12 = new TableCell();
             TableCell PreviewTableCell13 = new TableCell();
-            tableHeaderRow1.Cells.Add(PreviewTableCell11Tag);
-            tableHeaderRow1.Cells.Add(PreviewTableCell12);
-            tableHeaderRow1.Cells.Add(PreviewTableCell13);
-            headerTable.Rows.Add(tableHeaderRow1);
+            tableFooterRow1.Cells.Add(PreviewTableCell11Tag);
+            tableFooterRow1.Cells.Add(PreviewTableCell12);
+            tableFooterRow1.Cells.Add(PreviewTableCell13);
+            footerTable.Rows.Add(tableFooterRow1);
 
 
             if (footerLeft != null || footerCenter != null || footerRight != null)
@@ -301,7 +301,7 @@ namespace LanbeTo.ClientPart
 
                 if (!footerLeftIsEmpty || !footerCenterIsEmpty || !footerRightIsEmpty)
                 {
-                    section1_.Blocks.Add(headerTable);
+                    section1_.Blocks.Add(footerTable);
 
                     if (!footerLeftIsEmpty)
                     {
@@ -322,13 +322,13 @@ namespace LanbeTo.ClientPart
                         newFooterDocument.CaretPosition.MoveToDocumentElementStart(PreviewTableCell12);
                         newFooterDocument.MeasureAndArrangeInDefaultSize();
 
-                        RadDocument footerRightDoc = Utilities.FillDynamicContent(footerCenter.Stco_Content, provider, ExamID, WorkshopProjectID);
+                        RadDocument footerCenterDoc = Utilities.FillDynamicContent(footerCenter.Stco_Content, provider, ExamID, WorkshopProjectID);
 
                         newFooterDocument.EnsureDocumentMeasuredAndArranged();
                         newFooterDocument.CaretPosition.MoveToDocumentElementStart(PreviewTableCell12);
-                        footerRightDoc.Selection.SelectAll();
-                        DocumentFragment footerRightFragment = footerRightDoc.Selection.CopySelectedDocumentElements();
-                        editor.InsertFragment(footerRightFragment);
+                        footerCenterDoc.Selection.SelectAll();
+                        DocumentFragment footerCenterFragment = footerCenterDoc.Selection.CopySelectedDocumentElements();
+                        editor.InsertFragment(footerCenterFragment);
                     }
 
                     if (!footerRightIsEmpty)
