@@ -255,12 +255,12 @@ namespace LanbeTo.ClientPart
 
             Table footerTable = new Table();
             TableRow tableFooterRow1 = new TableRow();
-            TableCell PreviewTableCell11Tag = new TableCell();
-            TableCell PreviewTableCell12 = new TableCell();
-            TableCell PreviewTableCell13 = new TableCell();
-            tableFooterRow1.Cells.Add(PreviewTableCell11Tag);
-            tableFooterRow1.Cells.Add(PreviewTableCell12);
-            tableFooterRow1.Cells.Add(PreviewTableCell13);
+            TableCell leftCell = new TableCell();
+            TableCell centerCell = new TableCell();
+            TableCell rightCell = new TableCell();
+            tableFooterRow1.Cells.Add(leftCell);
+            tableFooterRow1.Cells.Add(centerCell);
+            tableFooterRow1.Cells.Add(rightCell);
             footerTable.Rows.Add(tableFooterRow1);
 
 
@@ -271,7 +271,7 @@ namespace LanbeTo.ClientPart
                     Paragraph newParagraph = new Paragraph();
                     Span newSpan = new Span(" ");
                     newParagraph.Inlines.Add(newSpan);
-                    PreviewTableCell11Tag.Blocks.Add(newParagraph);
+                    leftCell.Blocks.Add(newParagraph);
 
                     var footerLeftDoc = htmlProvider.Import(footerLeft.Stco_Content);
                     footerLeftIsEmpty = footerLeftDoc.IsEmpty;
@@ -282,7 +282,7 @@ namespace LanbeTo.ClientPart
                     Paragraph newParagraph = new Paragraph();
                     Span newSpan = new Span(" ");
                     newParagraph.Inlines.Add(newSpan);
-                    PreviewTableCell12.Blocks.Add(newParagraph);
+                    centerCell.Blocks.Add(newParagraph);
 
                     var footerCenterDoc = htmlProvider.Import(footerCenter.Stco_Content);
                     footerCenterIsEmpty = footerCenterDoc.IsEmpty;
@@ -293,7 +293,7 @@ namespace LanbeTo.ClientPart
                     Paragraph newParagraph = new Paragraph();
                     Span newSpan = new Span(" ");
                     newParagraph.Inlines.Add(newSpan);
-                    PreviewTableCell13.Blocks.Add(newParagraph);
+                    rightCell.Blocks.Add(newParagraph);
 
                     var footerRightDoc = htmlProvider.Import(footerRight.Stco_Content);
                     footerRightIsEmpty = footerRightDoc.IsEmpty;
@@ -305,13 +305,13 @@ namespace LanbeTo.ClientPart
 
                     if (!footerLeftIsEmpty)
                     {
-                        newFooterDocument.CaretPosition.MoveToDocumentElementStart(PreviewTableCell11Tag);
+                        newFooterDocument.CaretPosition.MoveToDocumentElementStart(leftCell);
                         newFooterDocument.MeasureAndArrangeInDefaultSize();
 
                         RadDocument footerLeftDoc = Utilities.FillDynamicContent(footerLeft.Stco_Content, provider, ExamID, WorkshopProjectID);
 
                         newFooterDocument.EnsureDocumentMeasuredAndArranged();
-                        newFooterDocument.CaretPosition.MoveToDocumentElementStart(PreviewTableCell11Tag);
+                        newFooterDocument.CaretPosition.MoveToDocumentElementStart(leftCell);
                         footerLeftDoc.Selection.SelectAll();
                         DocumentFragment footerLeftFragment = footerLeftDoc.Selection.CopySelectedDocumentElements();
                         editor.InsertFragment(footerLeftFragment);
@@ -319,13 +319,13 @@ namespace LanbeTo.ClientPart
 
                     if (!footerCenterIsEmpty)
                     {
-                        newFooterDocument.CaretPosition.MoveToDocumentElementStart(PreviewTableCell12);
+                        newFooterDocument.CaretPosition.MoveToDocumentElementStart(centerCell);
                         newFooterDocument.MeasureAndArrangeInDefaultSize();
 
                         RadDocument footerCenterDoc = Utilities.FillDynamicContent(footerCenter.Stco_Content, provider, ExamID, WorkshopProjectID);
 
                         newFooterDocument.EnsureDocumentMeasuredAndArranged();
-                        newFooterDocument.CaretPosition.MoveToDocumentElementStart(PreviewTableCell12);
+                        newFooterDocument.CaretPosition.MoveToDocumentElementStart(centerCell);
                         footerCenterDoc.Selection.SelectAll();
                         DocumentFragment footerCenterFragment = footerCenterDoc.Selection.CopySelectedDocumentElements();
                         editor.InsertFragment(footerCenterFragment);
@@ -333,13 +333,13 @@ namespace LanbeTo.ClientPart
 
                     if (!footerRightIsEmpty)
                     {
-                        newFooterDocument.CaretPosition.MoveToDocumentElementStart(PreviewTableCell13);
+                        newFooterDocument.CaretPosition.MoveToDocumentElementStart(rightCell);
                         newFooterDocument.MeasureAndArrangeInDefaultSize();
 
                         RadDocument footerRightDoc = Utilities.FillDynamicContent(footerRight.Stco_Content, provider, ExamID, WorkshopProjectID);
 
                         newFooterDocument.EnsureDocumentMeasuredAndArranged();
-                        newFooterDocument.CaretPosition.MoveToDocumentElementStart(PreviewTableCell13);
+                        newFooterDocument.CaretPosition.MoveToDocumentElementStart(rightCell);
                         footerRightDoc.Selection.SelectAll();
                         DocumentFragment footerRightFragment = footerRightDoc.Selection.CopySelectedDocumentElements();
                         editor.InsertFragment(footerRightFragment);
@@ -560,12 +560,12 @@ namespace LanbeTo.ClientPart
 
             Table headerTable = new Table();
             TableRow tableHeaderRow1 = new TableRow();
-            TableCell PreviewTableCell11Tag = new TableCell();
-            TableCell PreviewTableCell12 = new TableCell();
-            TableCell PreviewTableCell13 = new TableCell();
-            tableHeaderRow1.Cells.Add(PreviewTableCell11Tag);
-            tableHeaderRow1.Cells.Add(PreviewTableCell12);
-            tableHeaderRow1.Cells.Add(PreviewTableCell13);
+            TableCell leftCell = new TableCell();
+            TableCell centerCell = new TableCell();
+            TableCell rightCell = new TableCell();
+            tableHeaderRow1.Cells.Add(leftCell);
+            tableHeaderRow1.Cells.Add(centerCell);
+            tableHeaderRow1.Cells.Add(rightCell);
             headerTable.Rows.Add(tableHeaderRow1);
 
             Section HeaderSection = new Section();
@@ -578,7 +578,7 @@ namespace LanbeTo.ClientPart
                     Paragraph newParagraph = new Paragraph();
                     Span newSpan = new Span(" ");
                     newParagraph.Inlines.Add(newSpan);
-                    PreviewTableCell11Tag.Blocks.Add(newParagraph);
+                    leftCell.Blocks.Add(newParagraph);
 
                     var headerLeftDoc = htmlProvider.Import(headerLeft.Stco_Content);
                     headerLeftIsEmpty = headerLeftDoc.IsEmpty;
@@ -589,7 +589,7 @@ namespace LanbeTo.ClientPart
                     Paragraph newParagraph = new Paragraph();
                     Span newSpan = new Span(" ");
                     newParagraph.Inlines.Add(newSpan);
-                    PreviewTableCell12.Blocks.Add(newParagraph);
+                    centerCell.Blocks.Add(newParagraph);
 
                     var headerCenterDoc = htmlProvider.Import(headerCenter.Stco_Content);
                     headerCenterIsEmpty = headerCenterDoc.IsEmpty;
@@ -600,7 +600,7 @@ namespace LanbeTo.ClientPart
                     Paragraph newParagraph = new Paragraph();
                     Span newSpan = new Span(" ");
                     newParagraph.Inlines.Add(newSpan);
-                    PreviewTableCell13.Blocks.Add(newParagraph);
+                    rightCell.Blocks.Add(newParagraph);
 
                     var headerRightDoc = htmlProvider.Import(headerRight.Stco_Content);
                     headerRightIsEmpty = headerRightDoc.IsEmpty;
@@ -612,12 +612,12 @@ namespace LanbeTo.ClientPart
 
                     if (!headerLeftIsEmpty)
                     {
-                        newHeaderDocument.CaretPosition.MoveToDocumentElementStart(PreviewTableCell11Tag);
+                        newHeaderDocument.CaretPosition.MoveToDocumentElementStart(leftCell);
                         newHeaderDocument.MeasureAndArrangeInDefaultSize();
 
                         RadDocument headerLeftDoc = Utilities.FillDynamicContent(headerLeft.Stco_Content, provider, ExamID, WorkshopProjectID);
 
-                        newHeaderDocument.CaretPosition.MoveToDocumentElementStart(PreviewTableCell11Tag);
+                        newHeaderDocument.CaretPosition.MoveToDocumentElementStart(leftCell);
                         headerLeftDoc.Selection.SelectAll();
                         DocumentFragment headerLeftFragment = headerLeftDoc.Selection.CopySelectedDocumentElements();
                         editor.InsertFragment(headerLeftFragment);
@@ -625,12 +625,12 @@ namespace LanbeTo.ClientPart
 
                     if (!headerCenterIsEmpty)
                     {
-                        newHeaderDocument.CaretPosition.MoveToDocumentElementStart(PreviewTableCell12);
+                        newHeaderDocument.CaretPosition.MoveToDocumentElementStart(centerCell);
                         newHeaderDocument.MeasureAndArrangeInDefaultSize();
 
                         RadDocument headerCenterDoc = Utilities.FillDynamicContent(headerCenter.Stco_Content, provider, ExamID, WorkshopProjectID);
 
-                        newHeaderDocument.CaretPosition.MoveToDocumentElementStart(PreviewTableCell12);
+                        newHeaderDocument.CaretPosition.MoveToDocumentElementStart(centerCell);
                         headerCenterDoc.Selection.SelectAll();
                         DocumentFragment headerCenterFragment = headerCenterDoc.Selection.CopySelectedDocumentElements();
                         editor.InsertFragment(headerCenterFragment);
@@ -638,12 +638,12 @@ namespace LanbeTo.ClientPart
 
                     if (!headerRightIsEmpty)
                     {
-                        newHeaderDocument.CaretPosition.MoveToDocumentElementStart(PreviewTableCell13);
+                        newHeaderDocument.CaretPosition.MoveToDocumentElementStart(rightCell);
                         newHeaderDocument.MeasureAndArrangeInDefaultSize();
 
                         RadDocument headerRightDoc = Utilities.FillDynamicContent(headerRight.Stco_Content, provider, ExamID, WorkshopProjectID);
 
-                        newHeaderDocument.CaretPosition.MoveToDocumentElementStart(PreviewTableCell13);
+                        newHeaderDocument.CaretPosition.MoveToDocumentElementStart(rightCell);
                         headerRightDoc.Selection.SelectAll();
                         DocumentFragment headerRightFragment = headerRightDoc.Selection.CopySelectedDocumentElements();
                         editor.InsertFragment(headerRightFragment);
