@@ -222,13 +222,13 @@ namespace LanbeTo.ClientPart
         /// </summary>
         private void InsertPageBreak()
         {
-            Section section1 = new Section();
+            Section section = new Section();
 
             Paragraph newParagraph = new Paragraph();
             Break newBreak = new Break(BreakType.PageBreak);
             newParagraph.Inlines.Add(newBreak);
-            section1.Blocks.Add(newParagraph);
-            radRichTextBox.Document.Sections.Add(section1);
+            section.Blocks.Add(newParagraph);
+            radRichTextBox.Document.Sections.Add(section);
         }
 
 
@@ -247,8 +247,8 @@ namespace LanbeTo.ClientPart
             bool footerCenterIsEmpty = true;
             bool footerRightIsEmpty = true;
 
-            Section section1_ = new Section();
-            newFooterDocument.Sections.Add(section1_);
+            Section footerSection = new Section();
+            newFooterDocument.Sections.Add(footerSection);
 
             ZalsatiaReportTemplateStaticContent footerEntireLine = PodosatDataProvider.GetStaticReportContentByType("footer-entire-line", PodosatControls.Tools.CurrentPrat.Prac_ID);
             radRichTextBox.Document.MeasureAndArrangeInDefaultSize();
@@ -301,7 +301,7 @@ namespace LanbeTo.ClientPart
 
                 if (!footerLeftIsEmpty || !footerCenterIsEmpty || !footerRightIsEmpty)
                 {
-                    section1_.Blocks.Add(footerTable);
+                    footerSection.Blocks.Add(footerTable);
 
                     if (!footerLeftIsEmpty)
                     {
@@ -356,7 +356,7 @@ namespace LanbeTo.ClientPart
                     Span spanEmpty = new Span(" ");
                     pEmpty.Inlines.Add(spanEmpty);
 
-                    section1_.Blocks.Add(pEmpty);
+                    footerSection.Blocks.Add(pEmpty);
 
                     newFooterDocument.CaretPosition.MoveToDocumentElementStart(pEmpty);
                     RadDocument footerDocument = Utilities.FillDynamicContent(footerEntireLine.Stco_Content, provider, ExamID, WorkshopProjectID);
@@ -568,8 +568,8 @@ namespace LanbeTo.ClientPart
             tableHeaderRow1.Cells.Add(rightCell);
             headerTable.Rows.Add(tableHeaderRow1);
 
-            Section HeaderSection = new Section();
-            newHeaderDocument.Sections.Add(HeaderSection);
+            Section headerSection = new Section();
+            newHeaderDocument.Sections.Add(headerSection);
 
             if (headerLeft != null || headerCenter != null || headerRight != null)
             {
@@ -608,7 +608,7 @@ namespace LanbeTo.ClientPart
 
                 if (!headerLeftIsEmpty || !headerCenterIsEmpty || !headerRightIsEmpty)
                 {
-                    HeaderSection.Blocks.Add(headerTable);
+                    headerSection.Blocks.Add(headerTable);
 
                     if (!headerLeftIsEmpty)
                     {
@@ -659,13 +659,13 @@ namespace LanbeTo.ClientPart
                 if (!headerDoc.IsEmpty)
                 {
                     Paragraph pEmpty;
-                    Block block = HeaderSection.Blocks.LastOrDefault();
+                    Block block = headerSection.Blocks.LastOrDefault();
                     if (block == null || !(block is Paragraph))
                     {
                         pEmpty = new Paragraph();
                         var spanEmpty = new Span(" ");
                         pEmpty.Inlines.Add(spanEmpty);
-                        HeaderSection.Blocks.Add(pEmpty);
+                        headerSection.Blocks.Add(pEmpty);
                     }
                     else
                         pEmpty = block as Paragraph;
