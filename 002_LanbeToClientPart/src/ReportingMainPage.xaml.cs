@@ -390,7 +390,7 @@ namespace LanbeTo.ClientPart
                     Paragraph newParagraph = new Paragraph();
                     currentSection.Blocks.Add(newParagraph);
 
-                    if (rowContents.Count > 0 && rowContents.ToList()[0].Cont_Content != null)
+                    if (rowContents.Count > 0 && rowContents[0].Cont_Content != null)
                     {
                         Span newSpan = new Span(" ");
                         newParagraph.Inlines.Add(newSpan);
@@ -465,14 +465,14 @@ namespace LanbeTo.ClientPart
                     radRichTextBox.Document.MeasureAndArrangeInDefaultSize();
                     radRichTextBox.Document.EnsureDocumentMeasuredAndArranged();
 
-                    if (rowContents.ToList()[0] != null && rowContents.ToList()[0].Cont_Content != null)
+                    if (rowContents[0] != null && rowContents[0].Cont_Content != null)
                     {
                         RadDocument mixedDoc;
 
                         if (string.IsNullOrEmpty(firstExamID))
-                            mixedDoc = Utilities.FillDynamicContent(rowContents.ToList()[0].Cont_Content, provider, ExamID, WorkshopProjectID);
+                            mixedDoc = Utilities.FillDynamicContent(rowContents[0].Cont_Content, provider, ExamID, WorkshopProjectID);
                         else
-                            mixedDoc = Utilities.FillDynamicContentCompare(rowContents.ToList()[0].Cont_Content, provider, firstExamID, secondExamID);
+                            mixedDoc = Utilities.FillDynamicContentCompare(rowContents[0].Cont_Content, provider, firstExamID, secondExamID);
 
                         radRichTextBox.Document.MeasureAndArrangeInDefaultSize();
                         editor.Document.CaretPosition.MoveToStartOfDocumentElement(p1);
