@@ -766,8 +766,7 @@ namespace LanbeTo.ClientPart
 
                     using (Stream stream = File.Create(dialog.FileName))
                     {
-                        RadDocument providerDoc = radRichTextBox.Document;
-                        provider.Export(providerDoc, stream);
+                        provider.Export(radRichTextBox.Document, stream);
                     }
                 }
                 else
@@ -775,8 +774,7 @@ namespace LanbeTo.ClientPart
                     DocxFormatProvider provider = new DocxFormatProvider();
                     using (FileStream fs = new FileStream(dialog.FileName, FileMode.Create))
                     {
-                        RadDocument providerDoc = radRichTextBox.Document;
-                        provider.Export(providerDoc, fs);
+                        provider.Export(radRichTextBox.Document, fs);
                     }
                 }
 
