@@ -11,7 +11,6 @@ using Telerik.Windows.Controls;
 using System.Drawing;
 using CallaTia.Helpers;
 using CallaTia.UserControls;
-using System.Windows.Input;
 using CallaTia.Properties;
 using System.Security.Policy;
 using System.Data.Entity.Migrations;
