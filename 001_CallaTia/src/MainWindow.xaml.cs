@@ -563,11 +563,11 @@ namespace CallaTia
             SetProjectType((sender as RadRadioButton).Tag.ToString());
         }
 
-        private void SetProjectType(string manifacturingType)
+        private void SetProjectType(string manufacturingType)
         {
             // The choice is stored for this station, and reloading the list empties the table.
-            productionType = manifacturingType;
-            DbHelper.UpdatePoste(manifacturingType);
+            productionType = manufacturingType;
+            DbHelper.UpdatePoste(manufacturingType);
             LoadProjectList();
         }
 

@@ -88,13 +88,13 @@ namespace CallaTia.ExportPart
 
             this.manufacture.CreateControl();
             var originalEnt = this.manufacture.Entities[0];
-            var symetricEnt = this.manufacture.Entities[1];
+            var symmetricEnt = this.manufacture.Entities[1];
             // Project type codes are compared exactly and are case-sensitive. Every Z lift below
             // falls back to 2 when the project has no template thickness.
             if (CurrentProject.Proj_Type == "MONO-BLOCK-MILLED" || CurrentProject.Proj_Type == "MONO-BLOCK-PRINTED")
             {
-                ((Entity)symetricEnt).Translate(-symetricEnt.BoxMin.X, -symetricEnt.BoxMin.Y, CurrentProject.Proj_TemplateThickness.HasValue ? Convert.ToDouble(CurrentProject.Proj_TemplateThickness) : 2);
-                ((Entity)symetricEnt).Translate(-symetricEnt.BoxSize.X - 10, -symetricEnt.BoxSize.Y / 2, 0);
+                ((Entity)symmetricEnt).Translate(-symmetricEnt.BoxMin.X, -symmetricEnt.BoxMin.Y, CurrentProject.Proj_TemplateThickness.HasValue ? Convert.ToDouble(CurrentProject.Proj_TemplateThickness) : 2);
+                ((Entity)symmetricEnt).Translate(-symmetricEnt.BoxSize.X - 10, -symmetricEnt.BoxSize.Y / 2, 0);
 
                 ((Entity)originalEnt).Translate(-originalEnt.BoxMin.X, -originalEnt.BoxSize.Y, CurrentProject.Proj_TemplateThickness.HasValue ? Convert.ToDouble(CurrentProject.Proj_TemplateThickness) : 2);
                 ((Entity)originalEnt).Translate(10, -originalEnt.BoxMin.Y / 2, 0);
@@ -105,9 +105,9 @@ namespace CallaTia.ExportPart
                 ((Entity)originalEnt).Translate(0, 0, -originalEnt.BoxMin.Z);
                 ((Entity)originalEnt).Translate(0, 0, CurrentProject.Proj_TemplateThickness.HasValue ? Convert.ToDouble(CurrentProject.Proj_TemplateThickness) : 2);
 
-                EyeshotHelper.RotateEntityYAxis(symetricEnt);
-                ((Entity)symetricEnt).Translate(0, 0, -symetricEnt.BoxMin.Z);
-                ((Entity)symetricEnt).Translate(0, 0, CurrentProject.Proj_TemplateThickness.HasValue ? Convert.ToDouble(CurrentProject.Proj_TemplateThickness) : 2);
+                EyeshotHelper.RotateEntityYAxis(symmetricEnt);
+                ((Entity)symmetricEnt).Translate(0, 0, -symmetricEnt.BoxMin.Z);
+                ((Entity)symmetricEnt).Translate(0, 0, CurrentProject.Proj_TemplateThickness.HasValue ? Convert.ToDouble(CurrentProject.Proj_TemplateThickness) : 2);
 
             }
             else
@@ -115,8 +115,8 @@ namespace CallaTia.ExportPart
                 ((Entity)originalEnt).Translate(-originalEnt.BoxMin.X, -originalEnt.BoxMin.Y, CurrentProject.Proj_TemplateThickness.HasValue ? Convert.ToDouble(CurrentProject.Proj_TemplateThickness) : 2);
                 ((Entity)originalEnt).Translate(-originalEnt.BoxSize.X - 10, -originalEnt.BoxSize.Y / 2, 0);
 
-                ((Entity)symetricEnt).Translate(-symetricEnt.BoxMin.X, -symetricEnt.BoxSize.Y, CurrentProject.Proj_TemplateThickness.HasValue ? Convert.ToDouble(CurrentProject.Proj_TemplateThickness) : 2);
-                ((Entity)symetricEnt).Translate(10, -symetricEnt.BoxMin.Y / 2, 0);
+                ((Entity)symmetricEnt).Translate(-symmetricEnt.BoxMin.X, -symmetricEnt.BoxSize.Y, CurrentProject.Proj_TemplateThickness.HasValue ? Convert.ToDouble(CurrentProject.Proj_TemplateThickness) : 2);
+                ((Entity)symmetricEnt).Translate(10, -symmetricEnt.BoxMin.Y / 2, 0);
             }
 
             // Regen rebuilds the entities after the translations, before the view is fitted.

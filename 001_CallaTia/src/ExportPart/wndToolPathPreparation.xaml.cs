@@ -77,11 +77,11 @@ namespace CallaTia.ExportPart {
             if (toolPath == null)
                 MessageBox.Show("Aucun parcours d'outil n'a été calculé pour le bloc " + FrameNumber + ".");
             else
-                WriteTofile(toolPath);
+                WriteToFile(toolPath);
            DialogResult = toolPath != null;
         }
 
-        private void WriteTofile(Toolpath toolPath) {
+        private void WriteToFile(Toolpath toolPath) {
             StringBuilder myText = new StringBuilder();
 
             

@@ -18,14 +18,14 @@ namespace CallaTia.Helpers
         /// Errors are logged and not rethrown, so the caller cannot tell whether the insert
         /// succeeded.
         /// </summary>
-        internal static void InsertPoste(string manifacturingType)
+        internal static void InsertPoste(string manufacturingType)
         {
             try
             {
                 using (ZalsatiaServerTestEntities db = new ZalsatiaServerTestEntities())
                 {
                     var newPost = new Posts();
-                    newPost.Post_ManifacturingType = manifacturingType;
+                    newPost.Post_ManifacturingType = manufacturingType;
                     newPost.Post_PCName = Environment.MachineName;
                     db.Posts.Add(newPost);
                     db.SaveChanges();
@@ -37,7 +37,7 @@ namespace CallaTia.Helpers
             }
         }
 
-        internal static void UpdatePoste(string manifacturingType)
+        internal static void UpdatePoste(string manufacturingType)
         {
             try
             {
@@ -48,10 +48,10 @@ namespace CallaTia.Helpers
                     // below then has nothing to save.
                     if (poste == null)
                     {
-                        InsertPoste(manifacturingType);
+                        InsertPoste(manufacturingType);
                     }
                     else
-                        poste.Post_ManifacturingType = manifacturingType;
+                        poste.Post_ManifacturingType = manufacturingType;
 
                     db.SaveChanges();
                 }
