@@ -300,7 +300,7 @@ namespace CallaTia
                 tbClientCode.Text = tempP.ClientCode;
                 tbProjectDate.Text = string.Format(Tools.DateFormat, pvm.Proj_Date.Value);
                 tbProjectRef.Text = pvm.Proj_Ref;
-                tbSize.Text = tempP.Size.ToString();
+                tbSize.Text = tempP.Size;
                 if (File.Exists(tempP.LeftStlPath))
                 {
                     modelLeft.OpenFile(tempP.LeftStlPath);

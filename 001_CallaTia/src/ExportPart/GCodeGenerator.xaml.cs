@@ -93,30 +93,30 @@ namespace CallaTia.ExportPart
             // falls back to 2 when the project has no template thickness.
             if (CurrentProject.Proj_Type == "MONO-BLOCK-MILLED" || CurrentProject.Proj_Type == "MONO-BLOCK-PRINTED")
             {
-                ((Entity)symmetricEnt).Translate(-symmetricEnt.BoxMin.X, -symmetricEnt.BoxMin.Y, CurrentProject.Proj_TemplateThickness.HasValue ? Convert.ToDouble(CurrentProject.Proj_TemplateThickness) : 2);
-                ((Entity)symmetricEnt).Translate(-symmetricEnt.BoxSize.X - 10, -symmetricEnt.BoxSize.Y / 2, 0);
+                symmetricEnt.Translate(-symmetricEnt.BoxMin.X, -symmetricEnt.BoxMin.Y, CurrentProject.Proj_TemplateThickness.HasValue ? Convert.ToDouble(CurrentProject.Proj_TemplateThickness) : 2);
+                symmetricEnt.Translate(-symmetricEnt.BoxSize.X - 10, -symmetricEnt.BoxSize.Y / 2, 0);
 
-                ((Entity)originalEnt).Translate(-originalEnt.BoxMin.X, -originalEnt.BoxSize.Y, CurrentProject.Proj_TemplateThickness.HasValue ? Convert.ToDouble(CurrentProject.Proj_TemplateThickness) : 2);
-                ((Entity)originalEnt).Translate(10, -originalEnt.BoxMin.Y / 2, 0);
+                originalEnt.Translate(-originalEnt.BoxMin.X, -originalEnt.BoxSize.Y, CurrentProject.Proj_TemplateThickness.HasValue ? Convert.ToDouble(CurrentProject.Proj_TemplateThickness) : 2);
+                originalEnt.Translate(10, -originalEnt.BoxMin.Y / 2, 0);
 
                 // After rotation the model is lowered by its minimum Z, then raised again by the
                 // template thickness.
                 EyeshotHelper.RotateEntityYAxis(originalEnt);
-                ((Entity)originalEnt).Translate(0, 0, -originalEnt.BoxMin.Z);
-                ((Entity)originalEnt).Translate(0, 0, CurrentProject.Proj_TemplateThickness.HasValue ? Convert.ToDouble(CurrentProject.Proj_TemplateThickness) : 2);
+                originalEnt.Translate(0, 0, -originalEnt.BoxMin.Z);
+                originalEnt.Translate(0, 0, CurrentProject.Proj_TemplateThickness.HasValue ? Convert.ToDouble(CurrentProject.Proj_TemplateThickness) : 2);
 
                 EyeshotHelper.RotateEntityYAxis(symmetricEnt);
-                ((Entity)symmetricEnt).Translate(0, 0, -symmetricEnt.BoxMin.Z);
-                ((Entity)symmetricEnt).Translate(0, 0, CurrentProject.Proj_TemplateThickness.HasValue ? Convert.ToDouble(CurrentProject.Proj_TemplateThickness) : 2);
+                symmetricEnt.Translate(0, 0, -symmetricEnt.BoxMin.Z);
+                symmetricEnt.Translate(0, 0, CurrentProject.Proj_TemplateThickness.HasValue ? Convert.ToDouble(CurrentProject.Proj_TemplateThickness) : 2);
 
             }
             else
             {
-                ((Entity)originalEnt).Translate(-originalEnt.BoxMin.X, -originalEnt.BoxMin.Y, CurrentProject.Proj_TemplateThickness.HasValue ? Convert.ToDouble(CurrentProject.Proj_TemplateThickness) : 2);
-                ((Entity)originalEnt).Translate(-originalEnt.BoxSize.X - 10, -originalEnt.BoxSize.Y / 2, 0);
+                originalEnt.Translate(-originalEnt.BoxMin.X, -originalEnt.BoxMin.Y, CurrentProject.Proj_TemplateThickness.HasValue ? Convert.ToDouble(CurrentProject.Proj_TemplateThickness) : 2);
+                originalEnt.Translate(-originalEnt.BoxSize.X - 10, -originalEnt.BoxSize.Y / 2, 0);
 
-                ((Entity)symmetricEnt).Translate(-symmetricEnt.BoxMin.X, -symmetricEnt.BoxSize.Y, CurrentProject.Proj_TemplateThickness.HasValue ? Convert.ToDouble(CurrentProject.Proj_TemplateThickness) : 2);
-                ((Entity)symmetricEnt).Translate(10, -symmetricEnt.BoxMin.Y / 2, 0);
+                symmetricEnt.Translate(-symmetricEnt.BoxMin.X, -symmetricEnt.BoxSize.Y, CurrentProject.Proj_TemplateThickness.HasValue ? Convert.ToDouble(CurrentProject.Proj_TemplateThickness) : 2);
+                symmetricEnt.Translate(10, -symmetricEnt.BoxMin.Y / 2, 0);
             }
 
             // Regen rebuilds the entities after the translations, before the view is fitted.

@@ -24,8 +24,7 @@ namespace CallaTia.Helpers
 
         /// <summary>
         /// Frame 1 creates or overwrites jobPath and later frames append to it, so frames must be
-        /// written in order starting at 1. MotionList must not be empty, and its end points must
-        /// cast to Point2D.
+        /// written in order starting at 1. MotionList must not be empty.
         /// </summary>
         public static void GenerateAndWriteMillingFileFromToolPath(Toolpath toolPath, MillingMachineType mmType, int frameNumber, string jobPath)
         {
@@ -53,7 +52,7 @@ namespace CallaTia.Helpers
                 // F3 follows the current culture, so a comma decimal is turned into a dot for the
                 // machine. For example, 1020.5 under a French culture gives "1020,500", which
                 // becomes "1020.500" (F3 writes no group separator).
-                sbOutputFile.Append("G01 X" + string.Format("{0:F3}", ((Point2D)toolPath.MotionList[0].EndPoint).X).Replace(",", ".") + " Y" + string.Format("{0:F3}", ((Point2D)toolPath.MotionList[0].EndPoint).Y).Replace(",", "."));
+                sbOutputFile.Append("G01 X" + string.Format("{0:F3}", toolPath.MotionList[0].EndPoint.X).Replace(",", ".") + " Y" + string.Format("{0:F3}", toolPath.MotionList[0].EndPoint.Y).Replace(",", "."));
                 sbOutputFile.Append("\r\n");
                 sbOutputFile.Append("F900");
                 sbOutputFile.Append("\r\n");
@@ -78,7 +77,7 @@ namespace CallaTia.Helpers
                 sbOutputFile.Append("\r\nG92 X0 Y0     (nouveau point d'origine)");
                 sbOutputFile.Append("\r\nM3 S12000     (rotation broche sens anti - trigo, vitesse 12000tr / min)");
                 sbOutputFile.Append("\r\nG00Z60     (déplacement en vitesse rapide)");
-                sbOutputFile.Append(("\r\nX" + ((Point2D)toolPath.MotionList[0].EndPoint).X.ToString() + "Y" + ((Point2D)toolPath.MotionList[0].EndPoint).Y.ToString()).Replace(",", "."));
+                sbOutputFile.Append(("\r\nX" + toolPath.MotionList[0].EndPoint.X.ToString() + "Y" + toolPath.MotionList[0].EndPoint.Y.ToString()).Replace(",", "."));
                 sbOutputFile.Append("\r\nG01Z60 F8000     (déplacement en vitesse F = 8000mm / min)");
                 sbOutputFile.Append("\r\nZ60 F4000     (déplacement en vitesse d'usinage F=4000mm/min)");
             }
@@ -86,7 +85,7 @@ namespace CallaTia.Helpers
             //main body
             foreach (Toolpath.Motion motion in toolPath.MotionList)
             {
-                sbOutputFile.Append("\r\nX" + string.Format("{0:F3}", ((Point2D)motion.EndPoint).X).Replace(",", ".") + "Y" + string.Format("{0:F3}", ((Point2D)motion.EndPoint).Y).Replace(",", ".") + "Z" + string.Format("{0:F3}", motion.EndPoint.Z).Replace(",", "."));
+                sbOutputFile.Append("\r\nX" + string.Format("{0:F3}", motion.EndPoint.X).Replace(",", ".") + "Y" + string.Format("{0:F3}", motion.EndPoint.Y).Replace(",", ".") + "Z" + string.Format("{0:F3}", motion.EndPoint.Z).Replace(",", "."));
             }
             //final lines
             if (mmType == MillingMachineType.Vulcan)
