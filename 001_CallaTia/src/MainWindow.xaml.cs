@@ -193,12 +193,11 @@ namespace CallaTia
 
         private string SavePiece(string destinationFileName)
         {
-            string newFile = destinationFileName;
             // WriteParams takes the whole of mdlProcess, so any leftover entity would be written
             // too.
-            WriteSTL writeSTL = new WriteSTL(new WriteParams(mdlProcess), newFile);
+            WriteSTL writeSTL = new WriteSTL(new WriteParams(mdlProcess), destinationFileName);
             writeSTL.DoWork();
-            return newFile;
+            return destinationFileName;
         }
 
         private bool ReadScannedFile(string fileName)
