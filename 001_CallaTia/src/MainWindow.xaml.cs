@@ -184,8 +184,8 @@ namespace CallaTia
                 var ent = mdlProcess.Entities[0];
                 ent.Rotate(-Utility.DegToRad(90), Plane.XY.AxisZ, ent.BoxMin);
                 mdlProcess.Entities.Regen();
-                ((devDept.Eyeshot.Entities.Mesh)ent).GetArea(out Point3D tempP);
-                ent.Translate(-(tempP.X) - 10, -(tempP.Y) - 10, 0);
+                ((devDept.Eyeshot.Entities.Mesh)ent).GetArea(out Point3D areaCentroid);
+                ent.Translate(-(areaCentroid.X) - 10, -(areaCentroid.Y) - 10, 0);
                 newFile = SavePiece(newFile);
             }
             return newFile;
@@ -287,32 +287,32 @@ namespace CallaTia
             try
             {
                 SRV_WorkshopProject project = DbHelper.GetProjectByID(projectId);
-                ProjectToshow tempP = new ProjectToshow();
+                ProjectToshow projectToShow = new ProjectToshow();
                 var pvm = (sender as TextBlock).DataContext as ProjectVM;
-                tempP.ClientCode = (sender as TextBlock).Uid;
-                tempP.Date = project.Proj_Date.Value;
-                tempP.ID = project.Proj_ID;
-                tempP.ProjectNo = project.Proj_Ref;
-                tempP.Size = project.Proj_ShoeNumber.ToString();
-                tempP.LeftStlPath = System.IO.Path.Combine(folderPath, "left.eye");
-                tempP.RightStlPath = System.IO.Path.Combine(folderPath, "right.eye");
-                tbClientCode.Text = tempP.ClientCode;
+                projectToShow.ClientCode = (sender as TextBlock).Uid;
+                projectToShow.Date = project.Proj_Date.Value;
+                projectToShow.ID = project.Proj_ID;
+                projectToShow.ProjectNo = project.Proj_Ref;
+                projectToShow.Size = project.Proj_ShoeNumber.ToString();
+                projectToShow.LeftStlPath = System.IO.Path.Combine(folderPath, "left.eye");
+                projectToShow.RightStlPath = System.IO.Path.Combine(folderPath, "right.eye");
+                tbClientCode.Text = projectToShow.ClientCode;
                 tbProjectDate.Text = string.Format(Tools.DateFormat, pvm.Proj_Date.Value);
                 tbProjectRef.Text = pvm.Proj_Ref;
-                tbSize.Text = tempP.Size;
-                if (File.Exists(tempP.LeftStlPath))
+                tbSize.Text = projectToShow.Size;
+                if (File.Exists(projectToShow.LeftStlPath))
                 {
-                    modelLeft.OpenFile(tempP.LeftStlPath);
+                    modelLeft.OpenFile(projectToShow.LeftStlPath);
                     // Drops the model onto Z = 0 so both views share a base.
                     modelLeft.Entities[0].Translate(0, 0, -modelLeft.Entities[0].BoxMin.Z);
                 }
-                if (File.Exists(tempP.RightStlPath))
+                if (File.Exists(projectToShow.RightStlPath))
                 {
-                    modelRight.OpenFile(tempP.RightStlPath);
+                    modelRight.OpenFile(projectToShow.RightStlPath);
                     modelRight.Entities[0].Translate(0, 0, -modelRight.Entities[0].BoxMin.Z);
                 }
                 // The Simulation toggle is offered only when the left model has a tagged entity.
-                if (modelLeft.Entities.Any(ro => ro.EntityData != null && ro.EntityData.ToString() == "recover-simulation"))
+                if (modelLeft.Entities.Any(entity => entity.EntityData != null && entity.EntityData.ToString() == "recover-simulation"))
                 {
                     rtbRec.Visibility = Visibility.Visible;
                     rtbRec.IsChecked = true;
@@ -443,7 +443,7 @@ namespace CallaTia
                     }
                     string folderPath = System.IO.Path.Combine(projectDirectory, projectId);
                     // A project can occupy only one table slot, matched by ProjectID.
-                    if (!FrameList.Any(ro => ro.ProjectID == projectId))
+                    if (!FrameList.Any(frame => frame.ProjectID == projectId))
                     {
                         ProjectVM project = (sender as TextBlock).DataContext as ProjectVM;
                         FrameList.Add(new ucFramePresenter(projectId, project.Proj_Ref, project.CodeClient, project.Proj_Date.Value, project.ProjectType, project.Proj_Type) { ParentWindow = this });
@@ -501,7 +501,7 @@ namespace CallaTia
         public void ArrangeGrids(string id)
         {
             // If no frame matches, Remove(null) changes nothing and the cells are simply redrawn.
-            ucFramePresenter uc = FrameList.FirstOrDefault(ro => ro.ProjectID == id);
+            ucFramePresenter uc = FrameList.FirstOrDefault(frame => frame.ProjectID == id);
             FrameList.Remove(uc);
             RefreshGrids();
         }
@@ -605,8 +605,8 @@ namespace CallaTia
 
         private void rtbRec_Click(object sender, RoutedEventArgs e)
         {
-            Entity leftObject = modelLeft.Entities.FirstOrDefault(ro => ro.EntityData != null && ro.EntityData.ToString() == "recover-simulation");
-            Entity rightObject = modelRight.Entities.FirstOrDefault(ro => ro.EntityData != null && ro.EntityData.ToString() == "recover-simulation");
+            Entity leftObject = modelLeft.Entities.FirstOrDefault(entity => entity.EntityData != null && entity.EntityData.ToString() == "recover-simulation");
+            Entity rightObject = modelRight.Entities.FirstOrDefault(entity => entity.EntityData != null && entity.EntityData.ToString() == "recover-simulation");
             // The toggle acts only when both feet carry the tagged entity.
             if (leftObject != null && rightObject != null)
             {

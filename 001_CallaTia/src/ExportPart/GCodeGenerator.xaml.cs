@@ -170,11 +170,11 @@ namespace CallaTia.ExportPart
             MySetup topSetup = new MySetup("Top", linearUnitsType.Millimeters, workPlane, new Stock(manufacture.Entities, workPlane, 0, 0));
             // The arguments evaluate to 10, 5, 40 and 50. The 20.0 divisor keeps the division in
             // floating point.
-            EndMill cutter3 = new EndMill((100 * 2) / 20.0, (100 * 1) / 20.0, (100 * 8) / 20.0, (100 * 10) / 20.0, 4)
+            EndMill cutter = new EndMill((100 * 2) / 20.0, (100 * 1) / 20.0, (100 * 8) / 20.0, (100 * 10) / 20.0, 4)
             { SimulationColor = System.Drawing.Color.Purple };
             // Math.PI / 4 is 45 degrees in radians. The geometry is taken from every entity
             // currently in the scene.
-            var parallelOp = new Parallel3D(topSetup, cutter3, new Geometry3D(manufacture.Entities, 0.1, 0), 2, Math.PI / 4, 1);
+            var parallelOp = new Parallel3D(topSetup, cutter, new Geometry3D(manufacture.Entities, 0.1, 0), 2, Math.PI / 4, 1);
             // Classic and mono-block milled projects share the same settings. Any other type is
             // contact-only with a clearance of 1 and a feed of 0.
             if (CurrentProject.Proj_Type == "CLASSIQUE-MILLED")

@@ -139,10 +139,10 @@ namespace CallaTia.ExportPart {
             }
             // Replace turns every comma into a dot, so a comma-decimal culture still writes a dot
             // decimal point.
-            foreach (var vec in toolPath.MotionList) {
-                myText.Append("\r\nX" + String.Format("{0:F3}", vec.EndPoint.X).Replace(",", ".") +
-                              "Y" + String.Format("{0:F3}", vec.EndPoint.Y).Replace(",", ".") +
-                              "Z" + String.Format("{0:F3}", vec.EndPoint.Z).Replace(",", "."));
+            foreach (var motion in toolPath.MotionList) {
+                myText.Append("\r\nX" + String.Format("{0:F3}", motion.EndPoint.X).Replace(",", ".") +
+                              "Y" + String.Format("{0:F3}", motion.EndPoint.Y).Replace(",", ".") +
+                              "Z" + String.Format("{0:F3}", motion.EndPoint.Z).Replace(",", "."));
             }
             if (millingType.ToLower() == "iso")
             {

@@ -43,7 +43,7 @@ namespace CallaTia.Helpers
             {
                 using (ZalsatiaServerTestEntities db = new ZalsatiaServerTestEntities())
                 {
-                    var poste = db.Posts.Where(ro => ro.Post_PCName == Environment.MachineName).FirstOrDefault();
+                    var poste = db.Posts.Where(post => post.Post_PCName == Environment.MachineName).FirstOrDefault();
                     // With no existing row, the insert runs in its own context. The SaveChanges
                     // below then has nothing to save.
                     if (poste == null)
@@ -71,7 +71,7 @@ namespace CallaTia.Helpers
             {
                 using (ZalsatiaServerTestEntities db = new ZalsatiaServerTestEntities())
                 {
-                    return db.Posts.Where(ro => ro.Post_PCName == Environment.MachineName).FirstOrDefault();
+                    return db.Posts.Where(post => post.Post_PCName == Environment.MachineName).FirstOrDefault();
                 }
             }
             catch (Exception ex)
@@ -85,18 +85,18 @@ namespace CallaTia.Helpers
         {
             try
             {
-                string test = "none";
+                string typeFilter = "none";
 
                 // The filter is built only from fixed literals, so productionType itself never
                 // enters the SQL. "CF" and "ISO" select milled types and "SM" selects printed
                 // types.
                 if (productionType == "CF" || productionType == "ISO")
                 {
-                    test = "(Proj_Type = 'CLASSIQUE-MILLED' OR Proj_Type = 'MONO-BLOCK-MILLED' OR Proj_Type = 'THERMO-CUSTOM-SHAPE')";
+                    typeFilter = "(Proj_Type = 'CLASSIQUE-MILLED' OR Proj_Type = 'MONO-BLOCK-MILLED' OR Proj_Type = 'THERMO-CUSTOM-SHAPE')";
                 }
                 else if (productionType == "SM")
                 {
-                    test = "(Proj_Type = 'CLASSIQUE-PRINTED' OR Proj_Type = 'MONO-BLOCK-PRINTED')";
+                    typeFilter = "(Proj_Type = 'CLASSIQUE-PRINTED' OR Proj_Type = 'MONO-BLOCK-PRINTED')";
                 }
 
                 // Only projects that are not deleted and are sent to or in progress at the
@@ -108,7 +108,7 @@ namespace CallaTia.Helpers
                       " INNER JOIN abwebcomc ON ProjectRef = Proj_Ref INNER JOIN abwebcome ON abwebcomc.NoCommande = abwebcome.NoCommande LEFT OUTER JOIN CustomCaptions AS ccStatus " +
                       " ON ccStatus.Capt_Code = Proj_Status AND ccStatus.Capt_Family = 'Proj_Status' LEFT OUTER JOIN CustomCaptions AS ccType ON ccType.Capt_Code = Proj_Type AND ccType.Capt_Family = 'Proj_Type' " +
                       " LEFT OUTER JOIN CustomCaptions AS ccTDStatus ON ccTDStatus.Capt_Code = Proj_3DStatus AND ccTDStatus.Capt_Family = 'Proj_3DStatus' " +
-                      " WHERE Proj_Deleted IS NULL AND (Proj_Status = 'senttocapron' OR Proj_Status = 'in-progress-at-capron') AND {0} ", test) +
+                      " WHERE Proj_Deleted IS NULL AND (Proj_Status = 'senttocapron' OR Proj_Status = 'in-progress-at-capron') AND {0} ", typeFilter) +
                       " ORDER BY Proj_Date";
                 using (ZalsatiaServerTestEntities db = new ZalsatiaServerTestEntities())
                 {
@@ -131,7 +131,7 @@ namespace CallaTia.Helpers
             // caller. It returns null when no project has this ID.
             using (ZalsatiaServerTestEntities db = new ZalsatiaServerTestEntities())
             {
-                return db.SRV_WorkshopProject.Where(ro => ro.Proj_ID == id).FirstOrDefault();
+                return db.SRV_WorkshopProject.Where(project => project.Proj_ID == id).FirstOrDefault();
             }
         }
     }
