@@ -39,7 +39,7 @@ namespace NorbeTro
         string[] allowedNameChars = new[] { "A", "B", "C", "D", "E", "F", "G", "H", "I", "J", "K", "L", "M", "N",
             "O", "P", "Q", "R", "S", "T", "U", "V", "W", "X", "Y", "Z", "'","-", "é","à", "è", "ç"
         };
-        string lastModifidNameField = "";
+        string lastModifiedNameField = "";
         /// <summary>
         /// Occurs when a new patient has been saved.
         /// </summary>
@@ -1377,7 +1377,7 @@ namespace NorbeTro
             // restore triggers the check again.
             if (forbidden)
             {
-                (sender as TextBox).Text = lastModifidNameField;
+                (sender as TextBox).Text = lastModifiedNameField;
                 (sender as TextBox).CaretIndex = (sender as TextBox).Text.Length;
             }
             (sender as TextBox).TextChanged += TxtWithoutAccent_TextChanged;
@@ -1391,7 +1391,7 @@ namespace NorbeTro
         private void TxtWithoutAccent_PreviewKeyDown(object sender, KeyEventArgs e)
         {
             // The value saved here is what a rejected name change is restored to.
-            lastModifidNameField = (sender as TextBox).Text;
+            lastModifiedNameField = (sender as TextBox).Text;
         }
 
         /// <summary>
