@@ -151,13 +151,13 @@ namespace NorbeTro
                 // there is no record to go back to.
                 cmbLinkedPractitioner.SelectedValue = Tools.CurrentPrat.Prac_ID;
                 btnCancelEdit.Visibility = Visibility.Collapsed;
-                PathologieCombobox prato = new PathologieCombobox(true);
-                prato.TabIndex = 1001;
-                prato.IsTabStop = false;
-                prato.TabIndex = -1;
+                PathologieCombobox firstPathologyRow = new PathologieCombobox(true);
+                firstPathologyRow.TabIndex = 1001;
+                firstPathologyRow.IsTabStop = false;
+                firstPathologyRow.TabIndex = -1;
                 // A new patient starts with one empty pathology row at position 0, ahead of the
                 // add image.
-                wpPathologies.Children.Insert(0, prato);
+                wpPathologies.Children.Insert(0, firstPathologyRow);
             }
 
             // Options 6, 7 and 8 hide whole groups when unavailable. Option 8 instead shows the
