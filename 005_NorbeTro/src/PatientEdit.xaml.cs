@@ -958,9 +958,9 @@ namespace NorbeTro
         /// Walks nested panels recursively. Only controls whose Uid holds "*" are checked, and each
         /// one's border is reset first so fields the user has since filled lose their highlight.
         /// </summary>
-        private void CheckTabControls(Panel spInformations, int tabIndex)
+        private void CheckTabControls(Panel panel, int tabIndex)
         {
-            foreach (object child in spInformations.Children)
+            foreach (object child in panel.Children)
             {
                 if (child is Control)
                 {
