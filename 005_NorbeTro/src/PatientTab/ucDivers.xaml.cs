@@ -423,7 +423,7 @@ namespace NorbeTro.PatientTab
                     // Height is in centimetres and is divided by 100 to get metres. For example,
                     // 70 kg at 175 cm gives 70 / 1.75² ≈ 22.857, shown as "22.9" with the current
                     // culture's decimal separator.
-                    double IMC = nuWeight1.Value.Value / Math.Pow((double)nuHeight1.Value.Value / 100, 2);
+                    double IMC = nuWeight1.Value.Value / Math.Pow(nuHeight1.Value.Value / 100, 2);
                     // Setting the text raises txtIMC_TextChanged, which stores it as the patient's
                     // index and saves, unless the shown index is the same.
                     txtIMC.Text = string.Format("{0:N1}", IMC);
