@@ -263,7 +263,7 @@ namespace NorbeTro
             {
                 // Fields are matched on the exact control Name, with case counting. The three
                 // section rights below compare in lower case instead.
-                ProfilFieldConfiguration curr = rights.FirstOrDefault(ro => ro.Conf_FieldName == ctrl.Name);
+                ProfilFieldConfiguration curr = rights.FirstOrDefault(right => right.Conf_FieldName == ctrl.Name);
                 if (curr != null)
                 {
                     if (curr.Conf_View == false)
@@ -292,7 +292,7 @@ namespace NorbeTro
 
         private void CheckMedicalTeam(List<ProfilFieldConfiguration> rights)
         {
-            ProfilFieldConfiguration curr= rights.FirstOrDefault(ro => ro.Conf_FieldName.ToLower() == "mt_section");
+            ProfilFieldConfiguration curr= rights.FirstOrDefault(right => right.Conf_FieldName.ToLower() == "mt_section");
             if (curr != null)
             {
                 if (curr.Conf_View == false)
@@ -308,7 +308,7 @@ namespace NorbeTro
 
         private void CheckRappelRights(List<ProfilFieldConfiguration> rights)
         {
-            ProfilFieldConfiguration curr= rights.FirstOrDefault(ro => ro.Conf_FieldName.ToLower() == "rappels_section");
+            ProfilFieldConfiguration curr= rights.FirstOrDefault(right => right.Conf_FieldName.ToLower() == "rappels_section");
             if (curr != null)
             {
                 if (curr.Conf_View == false)
@@ -328,7 +328,7 @@ namespace NorbeTro
 
         private void CheckPathologyRights(List<ProfilFieldConfiguration> rights)
         {
-            ProfilFieldConfiguration curr= rights.FirstOrDefault(ro => ro.Conf_FieldName.ToLower() == "pathologie_section");
+            ProfilFieldConfiguration curr= rights.FirstOrDefault(right => right.Conf_FieldName.ToLower() == "pathologie_section");
             if (curr != null)
             {
                 if (curr.Conf_View == false)
@@ -600,7 +600,7 @@ namespace NorbeTro
 
             // The insole flagged default feeds the main shoe size and insole fields. All others go
             // to the extra list below.
-            Patient_Template main = assTem.FirstOrDefault(ro => ro.Pate_Default == true);
+            Patient_Template main = assTem.FirstOrDefault(template => template.Pate_Default == true);
 
             if (main != null)
             {
@@ -623,7 +623,7 @@ namespace NorbeTro
                 }
             }
             spAssociatedTemplates.Children.Clear();
-            foreach (Patient_Template pat in assTem.Where(ro => ro.Pate_Default != true))
+            foreach (Patient_Template pat in assTem.Where(template => template.Pate_Default != true))
             {
                 // Extra insole rows are rebuilt from the non-default entries, each with its own
                 // shoe size.
@@ -925,8 +925,8 @@ namespace NorbeTro
             // Index 0 stands for spInformations (general tab) and 1 for spDivers (other
             // informations). A tab counts as not ready if any required control inside it was
             // empty.
-            bool TabMainInfosReady = !requiredEmptyTabs.Any(ro => ro == 0);
-            bool TabSpecificsReady = !requiredEmptyTabs.Any(ro => ro == 1);
+            bool TabMainInfosReady = !requiredEmptyTabs.Any(tab => tab == 0);
+            bool TabSpecificsReady = !requiredEmptyTabs.Any(tab => tab == 1);
             // Always true, so the medical team tab never blocks saving and its branch below is
             // never selected.
             bool TabProfilTargetedReady = true;

@@ -65,7 +65,7 @@ namespace NorbeTro
         /// </summary>
         public void SelectPatient(string patientId)
         {
-            lstPatients.SelectedItem = (lstPatients.ItemsSource as List<Patient>).FirstOrDefault(ro => ro.Pati_ID == patientId);
+            lstPatients.SelectedItem = (lstPatients.ItemsSource as List<Patient>).FirstOrDefault(patient => patient.Pati_ID == patientId);
             Tools.CurrentPatient = lstPatients.SelectedItem as Patient;
         }
 

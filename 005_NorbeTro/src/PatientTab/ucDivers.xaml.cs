@@ -51,7 +51,7 @@ namespace NorbeTro.PatientTab
             txtRemark.Text = CurrentPatient.Pati_Remark;
             txtRemark.TextChanged += new TextChangedEventHandler(TxtRemark_TextChanged);
             List<Patient_Template> listTemplates = PodosatDataProvider.GetAssociatedTemplates(CurrentPatient.Pati_ID);
-            Patient_Template def = listTemplates.FirstOrDefault(ro => ro.Pate_Default == true);
+            Patient_Template def = listTemplates.FirstOrDefault(template => template.Pate_Default == true);
             // The default template row carries the main shoe size and template. Without one, the
             // shoe size comes from the current patient's ShoeSize.
             if (def != null)
@@ -66,7 +66,7 @@ namespace NorbeTro.PatientTab
             // Each non-default row becomes its own editable row under the main one, in place of
             // the rows of an earlier load.
             spAssociatedTemplates.Children.Clear();
-            foreach (Patient_Template pt in listTemplates.Where(ro => ro.Pate_Default != true))
+            foreach (Patient_Template pt in listTemplates.Where(template => template.Pate_Default != true))
             {
                 ucAssociatedTemplates uct = new ucAssociatedTemplates(pt.Pate_TemplateID, pt.Pate_ShoeSize == null ? (double?)null : (double?)pt.Pate_ShoeSize);
                 uct.NeedsRefresh += Row_NeedsRefresh;
@@ -200,7 +200,7 @@ namespace NorbeTro.PatientTab
         {
             // The field name is compared case-insensitively here, while CheckFieldRights matches
             // the control name exactly.
-            var test = rights.FirstOrDefault(ro => ro.Conf_FieldName.ToLower() == "txtremark");
+            var test = rights.FirstOrDefault(right => right.Conf_FieldName.ToLower() == "txtremark");
             if (test != null)
             {
                 // A hidden remark returns early, so its edit and required settings are not
@@ -224,7 +224,7 @@ namespace NorbeTro.PatientTab
 
         private void CheckRappelRights(List<ProfilFieldConfiguration> rights)
         {
-            var test = rights.FirstOrDefault(ro => ro.Conf_FieldName.ToLower() == "rappels_section");
+            var test = rights.FirstOrDefault(right => right.Conf_FieldName.ToLower() == "rappels_section");
             if (test != null)
             {
                 if (test.Conf_View == false)
@@ -245,7 +245,7 @@ namespace NorbeTro.PatientTab
             if (item is Control)
             {
                 Control ctrl = (Control)item;
-                ProfilFieldConfiguration test = rights.FirstOrDefault(ro => ro.Conf_FieldName == ctrl.Name);
+                ProfilFieldConfiguration test = rights.FirstOrDefault(right => right.Conf_FieldName == ctrl.Name);
                 if (test != null)
                 {
                     if (test.Conf_View == false)
