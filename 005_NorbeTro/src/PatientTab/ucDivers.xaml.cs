@@ -200,21 +200,21 @@ namespace NorbeTro.PatientTab
         {
             // The field name is compared case-insensitively here, while CheckFieldRights matches
             // the control name exactly.
-            var test = rights.FirstOrDefault(right => right.Conf_FieldName.ToLower() == "txtremark");
-            if (test != null)
+            var fieldRight = rights.FirstOrDefault(right => right.Conf_FieldName.ToLower() == "txtremark");
+            if (fieldRight != null)
             {
                 // A hidden remark returns early, so its edit and required settings are not
                 // applied.
-                if (test.Conf_View == false)
+                if (fieldRight.Conf_View == false)
                 {
                     brdRemark.Visibility = Visibility.Collapsed;
                     return;
                 }
-                else if (test.Conf_Edit == false)
+                else if (fieldRight.Conf_Edit == false)
                 {
                     txtRemark.IsEnabled = false;
                 }
-                if (test.Conf_Required == true)
+                if (fieldRight.Conf_Required == true)
                 {
                     txtRemark.Uid = txtRemark.Uid + " *";
                     txtRemark.IsEnabled = false;
@@ -224,10 +224,10 @@ namespace NorbeTro.PatientTab
 
         private void CheckRappelRights(List<ProfilFieldConfiguration> rights)
         {
-            var test = rights.FirstOrDefault(right => right.Conf_FieldName.ToLower() == "rappels_section");
-            if (test != null)
+            var fieldRight = rights.FirstOrDefault(right => right.Conf_FieldName.ToLower() == "rappels_section");
+            if (fieldRight != null)
             {
-                if (test.Conf_View == false)
+                if (fieldRight.Conf_View == false)
                     brdReminders.Visibility = Visibility.Collapsed;
             }
 
@@ -245,16 +245,16 @@ namespace NorbeTro.PatientTab
             if (item is Control)
             {
                 Control ctrl = (Control)item;
-                ProfilFieldConfiguration test = rights.FirstOrDefault(right => right.Conf_FieldName == ctrl.Name);
-                if (test != null)
+                ProfilFieldConfiguration fieldRight = rights.FirstOrDefault(right => right.Conf_FieldName == ctrl.Name);
+                if (fieldRight != null)
                 {
-                    if (test.Conf_View == false)
+                    if (fieldRight.Conf_View == false)
                         ctrl.Visibility = Visibility.Collapsed;
-                    else if (test.Conf_Edit == false)
+                    else if (fieldRight.Conf_Edit == false)
                     {
                         ctrl.IsEnabled = false;
                     }
-                    else if (test.Conf_Required == true)
+                    else if (fieldRight.Conf_Required == true)
                     {
                         // Required fields get " *" appended to their Uid and are disabled.
                         ctrl.Uid = ctrl.Uid + " *";
