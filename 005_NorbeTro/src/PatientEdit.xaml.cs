@@ -111,8 +111,7 @@ namespace NorbeTro
             MultiLanguageHelper.FillCombobox(cmbSport1, "Pati_Sport", "", true, false);
             MultiLanguageHelper.FillCombobox(cmbSport2, "Pati_Sport", "", true, false);
             MultiLanguageHelper.FillCombobox(cmbCountry, "Country", Tools.CurrentPrat.Prac_Country, true, false);
-            List<P7DataCenter.CustomClasses.CustomItem> practList = PodosatDataProvider.GetPractitioners(Tools.CurrentPrat.Prac_AgencyID, Tools.CurrentLanguage);
-            cmbLinkedPractitioner.ItemsSource = practList;
+            cmbLinkedPractitioner.ItemsSource = PodosatDataProvider.GetPractitioners(Tools.CurrentPrat.Prac_AgencyID, Tools.CurrentLanguage);
             // Loaded can fire again each time the control re-enters the visual tree. This flag
             // builds the household, events and documents panels only the first time.
             if (!initialised)
@@ -1412,8 +1411,7 @@ namespace NorbeTro
                 // list, "750" loads the matches.
                 if (txtPostCode.Text.Length > 2)
                 {
-                    var cityList = PodosatDataProvider.GetCitiesByPostcode(txtPostCode.Text);
-                    cmbCity.ItemsSource = cityList;
+                    cmbCity.ItemsSource = PodosatDataProvider.GetCitiesByPostcode(txtPostCode.Text);
                     cmbCity.IsDropDownOpen = true;
                 }
             }
