@@ -61,7 +61,7 @@ namespace PodosatControls
         // there later show too) and to its visibility, in its cell, at the top, at its left margin.
         private static void AddLabel(FrameworkElement input, Grid grid)
         {
-            if (grid.Children.OfType<TextBlock>().Any(ro => ro.Tag == input))
+            if (grid.Children.OfType<TextBlock>().Any(text => text.Tag == input))
                 return;
             TextBlock label = new TextBlock() { Tag = input, VerticalAlignment = VerticalAlignment.Top, Margin = new Thickness(input.Margin.Left, 0, 0, 0) };
             label.SetBinding(TextBlock.TextProperty, new Binding("Uid") { Source = input });

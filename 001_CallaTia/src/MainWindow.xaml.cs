@@ -34,7 +34,6 @@ namespace CallaTia
         public List<ucFramePresenter> FrameList { get; set; }
         public List<Grid> GridList { get; set; }
         public string productionType { get; set; } = string.Empty;
-        bool writeNumbers = false;
         public MainWindow()
         {
             InitializeComponent();
@@ -138,7 +137,6 @@ namespace CallaTia
             sright.ColorMethod = devDept.Eyeshot.Entities.colorMethodType.byEntity;
             if (presenter.Proj_Type == "THERMO-CUSTOM-SHAPE")
             {
-                writeNumbers = true;
                 // Half the left piece's width plus 18; e.g. a width of 100 gives 68. Each foot
                 // moves 68 to one side, 20 in Y, and its base is lifted to Z = 0.2.
                 double trans = ((sleft.BoxMax.X - sleft.BoxMin.X) / 2) + 18;
@@ -152,7 +150,6 @@ namespace CallaTia
             }
             else
             {
-                writeNumbers = false;
                 double trans = ((sleft.BoxMax.X - sleft.BoxMin.X) / 2) + 18;
                 // For the other types, left goes to -X and right to +X. The second shifts read
                 // sleft's box after its first move.
